@@ -1,0 +1,14 @@
+using WelteLio.Shared.Models.Sentinel;
+using Talaryon.Toolbox;
+
+namespace WelteLio.Shared.Services.Identity;
+
+public class IdentityServiceOptions : TalaryonOptions<IdentityServiceOptions>
+{
+    public string? Url { get; set; }
+    public string? Token { get; set; }
+    /// <summary>
+    /// HttpClient.Timeout must be positive, so zero or a negative value throws in the constructor.
+    /// </summary>
+    public int RequestTimeoutSeconds { get; set; } = 30;
+}

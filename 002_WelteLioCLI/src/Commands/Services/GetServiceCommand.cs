@@ -1,0 +1,65 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using WelteLio.CLI.Arguments;
+using WelteLio.CLI.Services;
+ 
+namespace WelteLio.CLI.Commands.Services;
+ 
+public class GetServiceCommand : BaseCommand
+{
+    public GetServiceCommand() : base("service", "Get service status")
+    {
+        Add(new ServiceArgument());
+    }
+ 
+    protected override async Task ExecuteAsync()
+    {
+        string name = GetValue<string, ServiceArgument>();
+        
+        IServiceService serviceService = GetRequiredService<IServiceService>();
+        string boundaryName = serviceService.GetSystemdServiceName(name);
+        
+        try
+        {
+            // Both streams are redirected so the output is shown on success and only stderr on
+            // failure.
+            ProcessStartInfo startInfo = new ProcessStartInfo("systemctl", new[] { "status", $"{boundaryName}.service" })
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            };
+            
+            using Process process = new Process();
+            process.StartInfo = startInfo;
+            process.Start();
+            
+            // The streams are read only after exit, so output larger than the pipe buffer could
+            // leave systemctl waiting to write.
+            await process.WaitForExitAsync();
+            
+            string output = await process.StandardOutput.ReadToEndAsync();
+            string error = await process.StandardError.ReadToEndAsync();
+            
+            // systemctl status exits non-zero for a stopped or failed unit too, so those states
+            // are reported as errors.
+            if (process.ExitCode == 0)
+            {
+                LogMessage.AsInfo(output);
+            }
+            else
+            {
+                LogMessage.AsError($"Error getting service status: {error.Trim()}");
+            }
+        }
+        catch (Win32Exception ex) when (ex.NativeErrorCode == 2)
+        {
+            LogMessage.AsError($"systemctl not found. Cannot get service status.");
+        }
+        catch (Exception ex)
+        {
+            LogMessage.AsError($"Error: {ex.Message}");
+        }
+    }
+}

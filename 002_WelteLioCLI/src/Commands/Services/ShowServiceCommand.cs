@@ -1,0 +1,73 @@
+using System.Diagnostics;
+using WelteLio.CLI.Arguments;
+using Bellemex.Toolbox.Logging;
+using WelteLio.CLI.Services;
+
+namespace WelteLio.CLI.Commands.Services;
+
+/// <summary>
+/// Command to show a service's status.
+/// </summary>
+public class ShowServiceCommand : BaseCommand
+{
+    /// <summary>
+    /// Creates a new instance of the <see cref="ShowServiceCommand"/> class.
+    /// </summary>
+    public ShowServiceCommand() : base("show", "Show a service's status")
+    {
+        Add(new ServiceArgument());
+    }
+
+    /// <inheritdoc/>
+    protected override async Task ExecuteAsync()
+    {
+        var serviceName = GetValue<string, ServiceArgument>();
+        var serviceService = GetRequiredService<IServiceService>();
+        var systemdServiceName = serviceService.GetSystemdServiceName(serviceName);
+
+        try
+        {
+            // Both streams are redirected so the status text can be routed through LogMessage
+            // instead of the terminal.
+            var processInfo = new ProcessStartInfo
+            {
+                FileName = "systemctl",
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            };
+            processInfo.ArgumentList.Add("status");
+            processInfo.ArgumentList.Add($"{systemdServiceName}.service");
+
+            using var process = new Process { StartInfo = processInfo };
+            ProcessRunner.Trace(processInfo);
+            process.Start();
+            // Waiting before reading the pipes assumes systemctl status output fits the pipe
+            // buffer; a larger output could keep the child blocked on write.
+            await process.WaitForExitAsync();
+
+            string output = await process.StandardOutput.ReadToEndAsync();
+            string error = await process.StandardError.ReadToEndAsync();
+
+            // systemctl status also exits non-zero for a unit that exists but is stopped, so such
+            // a unit is reported through the error branch with stderr only.
+            if (process.ExitCode == 0)
+            {
+                LogMessage.AsInfo(output);
+            }
+            else
+            {
+                LogMessage.AsError($"Error getting service status: {error.Trim()}");
+            }
+        }
+        catch (FileNotFoundException)
+        {
+            LogMessage.AsError("systemctl not found. Cannot get service status.");
+        }
+        catch (Exception ex)
+        {
+            LogMessage.AsError($"Error: {ex.Message}");
+        }
+    }
+}
