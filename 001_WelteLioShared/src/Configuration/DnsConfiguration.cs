@@ -1,7 +1,6 @@
 using System.Net;
 using System.Collections.Concurrent;
 using WelteLio.Shared.Valkey;
-using Bellemex.Toolbox.Configuration;
 
 namespace WelteLio.Shared.Configuration;
 
@@ -11,13 +10,13 @@ public class DnsConfiguration
     public const int DefaultPort = 53;
 
     /// An IP, with or without the port. Bare, the port is 53.
-    [ConfigurationMap("dns:listen")]
+    [ConfigurationValue("dns:listen")]
     public string Listen { get; set; }
 
-    [ConfigurationMap("dns:privateNetworks")]
+    [ConfigurationValue("dns:privateNetworks")]
     public List<string> PrivateNetworks { get; set; } = [];
 
-    [ConfigurationMap("dns:rateLimit")]
+    [ConfigurationValue("dns:rateLimit")]
     public int RateLimit { get; set; } = 50;
 
     /// Parses the listen address: a single private address, with port 53 when none is given.

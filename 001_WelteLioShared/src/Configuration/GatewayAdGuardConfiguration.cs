@@ -1,7 +1,6 @@
 using System.Buffers.Binary;
 using System.Net.Sockets;
 using WelteLio.Shared.Valkey;
-using Bellemex.Toolbox.Configuration;
 
 namespace WelteLio.Shared.Configuration;
 
@@ -13,10 +12,10 @@ public class GatewayAdGuardConfiguration
     /// </summary>
     public const int DefaultPort = 5353;
 
-    [ConfigurationMap("gateway:adguard:port")]
+    [ConfigurationValue("gateway:adguard:port")]
     public int Port { get; set; } = DefaultPort;
 
     /// Each entry a single IP, added to the client list.
-    [ConfigurationMap("gateway:adguard:allowFrom")]
+    [ConfigurationValue("gateway:adguard:allowFrom")]
     public List<string> AllowFrom { get; set; } = [];
 }

@@ -64,7 +64,7 @@ public static class HostReach
         else
             try
             {
-                addresses = await Dns.GetHostAddressesAsync(uri.Host, cancellationToken);
+                addresses = await System.Net.Dns.GetHostAddressesAsync(uri.Host, cancellationToken);
             }
             catch (SocketException)
             {

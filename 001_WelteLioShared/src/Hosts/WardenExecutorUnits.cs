@@ -73,7 +73,7 @@ WantedBy=multi-user.target
         string configPath, Action<string> warn)
     {
         string unit = UnitName(serviceName);
-        HostCommandResult state = await HostProcess.RunAsync("systemctl", $"is-active {unit}.service");
+        HostProcessResult state = await HostProcess.RunAsync("systemctl", $"is-active {unit}.service");
         // Any transitional state counts as at work, since rewriting its binaries or units mid-run
         // would change what the running executor sees.
         if ((state.StandardOutput.Trim() is "active" or "activating" or "reloading" or "deactivating"))

@@ -115,7 +115,7 @@ WantedBy=multi-user.target
         {
             // One systemctl call per unit; any state other than exactly "active", including
             // activating, is left out.
-            HostCommandResult state = await HostProcess.RunAsync("systemctl", $"is-active {unit.SystemdName}");
+            HostProcessResult state = await HostProcess.RunAsync("systemctl", $"is-active {unit.SystemdName}");
             if (state.StandardOutput.Trim() == "active") active.Add(unit.SystemdName);
         }
         return active;

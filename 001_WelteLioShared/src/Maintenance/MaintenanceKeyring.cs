@@ -3,6 +3,7 @@ using System.Formats.Asn1;
 using System.Security.Cryptography;
 using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
+using WelteLio.Shared.Hosts.Maintenance;
 
 namespace WelteLio.Shared.Maintenance;
 

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using CaFingerprint = WelteLio.Shared.Security.Certificates.Fingerprint;
+using CaFingerprint = WelteLio.Shared.CaFingerprint;
 
 namespace WelteLio.Shared.Maintenance;
 

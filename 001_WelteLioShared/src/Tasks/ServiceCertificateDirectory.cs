@@ -1,4 +1,3 @@
-using WelteLio.Shared.Extensions;
 using WelteLio.Shared.Services.Sentinel;
 
 namespace WelteLio.Shared.Tasks

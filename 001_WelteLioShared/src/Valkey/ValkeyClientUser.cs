@@ -1,4 +1,3 @@
-using Talaryon.Toolbox.Services.Valkey;
 
 namespace WelteLio.Shared.Valkey;
 

@@ -98,7 +98,7 @@ public sealed record ValkeyPrefixSample(IReadOnlyList<ValkeyPrefixMemory> Prefix
                 Prefix: g.Key,
                 Keys: g.LongCount(),
                 Bytes: g.Sum(k => k.Bytes),
-                Persistent: g.LongCount(k => !k.Expiring)))
+                WithoutExpiry: g.LongCount(k => !k.Expiring)))
             .OrderByDescending(p => p.Bytes)
             .ThenBy(p => p.Prefix, StringComparer.Ordinal)
             .ToList();

@@ -1,4 +1,4 @@
-using Talaryon.Toolbox.Configuration;
+using WelteLio.Shared.Configuration;
 
 using WelteLio.Shared.Models.Sentinel;
 
@@ -8,15 +8,15 @@ namespace WelteLio.Shared.Valkey;
 public class ValkeyServerConfiguration
 {
     /// <summary>Where the copy listens for connections from the services.</summary>
-    [ConfigurationMap("valkey:listen")]
+    [ConfigurationValue("valkey:listen")]
     public string? Listen { get; set; }
 
     /// <summary>The memory cap of the copy, from <c>valkey:maxMemory</c>; <c>512mb</c> when there is none.</summary>
-    [ConfigurationMap("valkey:maxMemory")]
+    [ConfigurationValue("valkey:maxMemory")]
     public string MaxMemory { get; set; } = "512mb";
 
     /// <summary>How many seconds pass between the controller's looks at the copies.</summary>
-    [ConfigurationMap("valkey:refreshSeconds")]
+    [ConfigurationValue("valkey:refreshSeconds")]
     public int RefreshSeconds { get; set; } = 30;
 
     /// <summary>The key prefix of each service type's clients, by the type's name, from <c>valkey:clients:&lt;type&gt;</c>.</summary>

@@ -72,10 +72,10 @@ public sealed record ValkeyServerStatus(
         string Text(string key) => fields.TryGetValue(key, out var value) ? value.ToString() ?? "" : "";
 
         return new ValkeyAclDenial(
-            Username: Text("username"),
+            User: Text("username"),
             Reason: Text("reason"),
-            Detail: Text("object"),
-            Occurrences: long.TryParse(Text("count"), out var count) ? count : 0,
+            Object: Text("object"),
+            Count: long.TryParse(Text("count"), out var count) ? count : 0,
             AgeSeconds: double.TryParse(Text("age-seconds"), CultureInfo.InvariantCulture, out var age) ? age : 0);
     }
 

@@ -181,7 +181,7 @@ public class BootstrapCommand : BaseCommand
                 var customer = Prompt("Customer (or project)", GetValue<string, CustomerOption>());
 
                 LogMessage.AsInfo($"Signing in to {identityUrl} ...");
-                var tokens = await GetRequiredService<IIdentityAuthService>().LoginAsync(identityUrl, ClientId);
+                var tokens = await GetRequiredService<IIdentityAuthService>().LoginAsync(identityUrl, ClientId, CancellationToken.None);
                 LogMessage.AsSuccess("Signed in.");
 
                 LogMessage.AsInfo($"Requesting a pull token from {upstream} ...");
@@ -218,7 +218,7 @@ public class BootstrapCommand : BaseCommand
             // The Registry is created, enabled and started only after its config file and
             // ownership are in place, since the service is pointed at that path.
             await serviceService.CreateServiceAsync(RegistryServiceName, RegistryModuleName, registryConfigPath,
-                useDefaultConfig: false, stanch: false);
+                privileged: false, allowNetBind: false);
             // Enabled so it comes back after a reboot.
             await serviceService.EnableServiceAsync(RegistryServiceName);
             await serviceService.StartServiceAsync(RegistryServiceName);
@@ -351,7 +351,7 @@ public class BootstrapCommand : BaseCommand
         // fingerprint and also validate the intermediate's chain.
         if (CaFingerprint.Of(rootCertificate) != CaFingerprint.Normalize(bundle.RootFingerprint)
             || !CertificateChainValidator.ValidateAgainstCa(intermediateCertificate,
-                   new X509Certificate2Collection(rootCertificate), peer: null, out _))
+                   new X509Certificate2Collection(rootCertificate), expected: null, out _))
         {
             throw new UserErrorException("The intermediate doesn't chain to the root of the bundle.");
         }
@@ -395,7 +395,7 @@ public class BootstrapCommand : BaseCommand
         if ((await serviceService.GetServicesAsync()).All(s => s.Name != SentinelServiceName))
         {
             await serviceService.CreateServiceAsync(SentinelServiceName, SentinelModuleName, sentinelConfigPath,
-                useDefaultConfig: false, stanch: false);
+                privileged: false, allowNetBind: false);
         }
         await serviceService.EnableServiceAsync(SentinelServiceName);
         // Restart rather than start, so a service that is already running picks up the config just

@@ -1,7 +1,6 @@
 using System.Text;
 using WelteLio.CLI.Options;
 using Bellemex.Toolbox.Logging;
-using Bellemex.Toolbox.Regions;
 using WelteLio.Shared.Services.Sentinel;
 
 namespace WelteLio.CLI.Commands;

@@ -1,7 +1,7 @@
 using System;
 using System.CommandLine;
 using System.Threading.Tasks;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;
 

@@ -5,7 +5,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;

@@ -2,7 +2,7 @@ using System;
 using System.CommandLine;
 using System.IO;
 using System.Threading.Tasks;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Services;
 

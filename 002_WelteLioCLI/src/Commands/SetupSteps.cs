@@ -2,7 +2,7 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Services;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Commands;
 

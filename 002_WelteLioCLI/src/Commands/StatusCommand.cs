@@ -2,7 +2,6 @@ using System.CommandLine;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Bellemex.Toolbox.DependencyInjection;
 using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Commands.Sentinel;
 using WelteLio.CLI.Models;
@@ -10,7 +9,6 @@ using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;
 using WelteLio.Shared.Hosts;
 using WelteLio.Shared.Http;
-using WelteLio.Shared.Methods;
 using WelteLio.Shared.Models.Hosts;
 using WelteLio.Shared.Models.Sentinel;
 

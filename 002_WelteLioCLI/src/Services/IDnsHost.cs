@@ -26,8 +26,8 @@ public interface IDnsHost {
     /// <summary>The target a host symlink points at; throws when the path is not a symlink.</summary>
     string LinkTarget(string path);
 
-    /// <summary>Lists a directory's direct entries with each entry's target (symlink target; empty for files).</summary>
-    IReadOnlyList<(string Name, string LinkTarget)> ReadDirectory(string directory);
+    /// <summary>Lists a directory's files with each file's text.</summary>
+    IReadOnlyList<(string Path, string Content)> ReadDirectory(string directory);
 
     /// <summary>Writes a host file as one unit, truncating first (no stale tail).</summary>
     void WriteFile(string path, string content, UnixFileMode mode);
@@ -45,7 +45,7 @@ public interface IDnsHost {
     void Delete(string path);
 
     /// <summary>The resolvectl configuration snapshot, in the drop-in's format, ready for the scoped host write.</summary>
-    IReadOnlyList<(string Interface, string Global)> ResolvedConfiguration();
+    IReadOnlyList<(string Nameserver, string Interface)> ResolvedConfiguration();
 
     /// <summary>Whether the resolver at <paramref name="sentinel"/> answers, authenticated by the per-install query token; no plaintext fallback.</summary>
     Task<bool> AnswersAsync(IPAddress sentinel);

@@ -1,4 +1,3 @@
-using Bellemex.Toolbox.ExceptionHandling;
 using Bellemex.Toolbox.Logging;
 using WelteLio.Shared;
 

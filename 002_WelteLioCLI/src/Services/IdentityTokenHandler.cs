@@ -1,5 +1,4 @@
 using System.Net;
-using Bellemex.Toolbox.ExceptionHandling;
 using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Services;

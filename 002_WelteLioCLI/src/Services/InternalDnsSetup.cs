@@ -1,5 +1,5 @@
 using System.Net;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.Shared.Hosts;
 

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using WelteLio.CLI.Models;
-using Bellemex.Toolbox.Local.Services.CoreModels;
 using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Services;

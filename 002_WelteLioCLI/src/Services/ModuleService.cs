@@ -5,10 +5,8 @@ using System.Formats.Tar;
 using WelteLio.CLI.Models;
 using WelteLio.CLI.Services;
 using WelteLio.Shared.Hosts;
-using WelteLio.Shared.Models.Core;
 using WelteLio.Shared.Models.Registry;
 using WelteLio.Shared.Releases;
-using Bellemex.Toolbox.Local.Services.CoreModels;
 using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Services;

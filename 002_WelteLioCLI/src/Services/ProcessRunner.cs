@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Bellemex.Toolbox.Local.Services.CoreModels;
 using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Services;

@@ -316,7 +316,7 @@ public class ServiceService : IServiceService
         // Make sure the storage layout is in place and report what was changed.
         if (OperatingSystem.IsLinux())
         {
-            var notes = await StorageLayout.EnsureAsync(announce: Logging.LogMessage.AsWarning);
+            var notes = await StorageLayout.EnsureAsync(warn: Logging.LogMessage.AsWarning);
             foreach (var note in notes)
                 Logging.LogMessage.AsInfo(note);
         }

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Models.Hosts;
 using WelteLio.Shared.Valkey;
-using Talaryon.Toolbox.Configuration;
 
 namespace WelteLio.Shared.Hosts.Hardening;
 
@@ -39,7 +38,7 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
             var config = new TalaryonConfiguration();
             // A gateway without a config file, or whose file is gone, is read with the defaults of
             // GatewayAdGuardConfiguration.
-            if (gateway.ConfigPath is { } file && File.Exists(file)) config.AddConsoleParameters($"--config={file}");
+            if (gateway.ConfigPath is { } file && File.Exists(file)) config.AddCommandLineArgs([$"--config={file}"]).AddYamlFile();
             var ip = config.Get<GatewayAdGuardConfiguration>();
 
             // No allow list: the port is open.
@@ -206,16 +205,19 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
         };
 
         if (containerModules.Count > 0)
-            facts.ContainerEgress = await ContainerEgressFactsAsync(containerModules);
+            facts = facts with { ContainerEgress = await ContainerEgressFactsAsync(containerModules) };
 
-        facts.PrivateUdpPorts = private_.Udp;
-        facts.Role = role.Value;
-        facts.RoleDetectedBy = node;
-        facts.Peers = flagged;
-        facts.LoadBalancers = forwarded;
-        facts.PodNetworks = role == HostRole.Node ? KubernetesNode.PodNetworks() : [];
+        facts = facts with
+        {
+            PrivateUdpPorts = private_.Udp,
+            Role = role.Value,
+            RoleDetectedBy = node,
+            Peers = flagged,
+            LoadBalancers = forwarded,
+            PodNetworks = role == HostRole.Node ? KubernetesNode.PodNetworks() : [],
 
-        facts.ForwardedPorts = role == HostRole.Node ? await KubernetesNode.ForwardedPortsAsync() : null;
+            ForwardedPorts = role == HostRole.Node ? await KubernetesNode.ForwardedPortsAsync() : null,
+        };
         return facts;
     }
 
@@ -270,7 +272,7 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
             try
             {
                 var config = new TalaryonConfiguration();
-                config.AddConsoleParameters($"--config={file}");
+                config.AddCommandLineArgs([$"--config={file}"]).AddYamlFile();
                 var http = config.Get<HttpConfiguration>();
                 var grpc = config.Get<GrpcConfiguration>();
                 // HTTP's public and internal listeners share one allow list, http:allowFrom.
@@ -326,7 +328,7 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
             try
             {
                 var config = new TalaryonConfiguration();
-                config.AddConsoleParameters($"--config={file}");
+                config.AddCommandLineArgs([$"--config={file}"]).AddYamlFile();
                 // Valkey's private port follows valkey:listen; DNS's follows dns:listen.
                 var listen = config.Get<ValkeyServerConfiguration>().Listen;
                 // An invalid valkey:listen is skipped with no warning, while an invalid dns:listen

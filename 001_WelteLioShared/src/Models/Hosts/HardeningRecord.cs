@@ -33,3 +33,12 @@ public sealed class HardeningRecord
     [JsonPropertyName("files")]
     public List<HardeningRecordFile> Files { get; set; } = new();
 }
+
+/// <summary>A file the hardening wrote, with the SHA-256 of what it wrote, to tell a later change.</summary>
+public class HardeningRecordFile
+{
+    [JsonPropertyName("path")]
+    public string Path { get; set; } = string.Empty;
+    [JsonPropertyName("sha256")]
+    public string Sha256 { get; set; } = string.Empty;
+}

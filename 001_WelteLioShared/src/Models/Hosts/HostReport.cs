@@ -138,3 +138,18 @@ public sealed class HostMaintenance
     [JsonPropertyName("failedSerial")]
     public long FailedSerial { get; set; }
 }
+
+/// <summary>One of the host's WelteLio services as the report lists it.</summary>
+public class HostService
+{
+    [JsonPropertyName("name")]
+    public string Name { get; set; } = string.Empty;
+    [JsonPropertyName("module")]
+    public string? Module { get; set; }
+    [JsonPropertyName("version")]
+    public string? Version { get; set; }
+    [JsonPropertyName("active")]
+    public bool Active { get; set; }
+    [JsonPropertyName("sandboxed")]
+    public bool Sandboxed { get; set; }
+}

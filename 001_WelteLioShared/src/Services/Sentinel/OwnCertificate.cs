@@ -105,7 +105,7 @@ public static class OwnCertificate
             // The marker is part of the selector's identity exactly like the registration
             // is: a process that never issues one (Sentinel itself) must keep the open class gate.
             $"{storagePath}|{(registration is null ? 0 : RuntimeHelpers.GetHashCode(registration))}|{(selfMarker is null ? 0 : 1)}",
-            _ => new InternalCertificateSelector(storagePath, registration, selfMarker));
+            _ => new InternalCertificateSelector(storagePath, registration, selfMarker, null));
 
     /// <summary>
     /// Base64url SHA-256 of the certificate's DER encoding. Chain-free, so a client can fix the

@@ -500,7 +500,7 @@ public class SentinelClient : ISentinelClient
     }
 
     /// <inheritdoc />
-    public async Task<(bool Success, string Error)> PutMaintenanceDocumentAsync(
+    public async Task<(bool Accepted, string? Error)> PutMaintenanceDocumentAsync(
         Maintenance.SignedDocument document,
         CancellationToken cancellationToken = default)
     {
@@ -647,7 +647,7 @@ public class SentinelClient : ISentinelClient
     }
 
     /// <inheritdoc />
-    public async Task<(bool Success, string Error)> PublishMaintenanceDraftAsync(
+    public async Task<(bool Accepted, string? Error)> PublishMaintenanceDraftAsync(
         string id,
         Maintenance.MaintenanceActor? actor = null,
         CancellationToken cancellationToken = default)
@@ -665,7 +665,7 @@ public class SentinelClient : ISentinelClient
     }
 
     /// <inheritdoc />
-    public async Task<(bool Success, string Error)> DiscardMaintenanceDraftAsync(
+    public async Task<(bool Accepted, string? Error)> DiscardMaintenanceDraftAsync(
         string id,
         Maintenance.MaintenanceActor? actor = null,
         CancellationToken cancellationToken = default)

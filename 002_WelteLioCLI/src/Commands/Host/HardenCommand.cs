@@ -108,7 +108,7 @@ public class HardenCommand : BaseCommand
     // A node never gets the profile's firewall, even without --keep-firewall: the cluster's
     // firewall is the one there, and this flag drives both the rendered files and ApplyAsync.
     var noFirewall = ParseResult.GetValue(_keepFirewall) || facts.Role == HostRole.Node;
-    var files = HardeningProfile.Render(facts, installFirewall: !noFirewall);
+    var files = HardeningProfile.Render(facts, firewall: !noFirewall);
     var otherFirewalls = await HardeningApplier.OtherFirewallsAsync();
     var dockerRootful = await HardeningApplier.RootfulDockerAsync();
 

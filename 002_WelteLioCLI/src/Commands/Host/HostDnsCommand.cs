@@ -1,6 +1,6 @@
 using System.CommandLine;
 using System.Net;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;

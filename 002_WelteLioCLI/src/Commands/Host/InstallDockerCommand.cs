@@ -1,5 +1,5 @@
 using WelteLio.CLI.Exceptions;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Services;
 
 namespace WelteLio.CLI.Commands.Host;

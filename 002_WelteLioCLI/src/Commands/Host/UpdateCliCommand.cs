@@ -33,7 +33,7 @@ public class UpdateCliCommand : BaseCommand
 
         using var process = new Process();
         process.StartInfo = startInfo;
-        Services.ProcessRunner.Trace(startInfo);
+        WelteLio.CLI.Services.ProcessRunner.Trace(startInfo);
 
         // Both streams are redirected, so a large output that fills a pipe buffer before exit can
         // stall the wait, because they are read only afterwards.

@@ -51,7 +51,7 @@ namespace WelteLio.CLI.Commands.Maintenance
             if (bundle.MaintenanceRootKeyPem is null)
                 throw new UserErrorException($"{bundlePath} has no maintenance root yet: `weltelio maintenance init --bundle {bundlePath}`.");
 
-            var passphrase = Passphrase.Read("Passphrase of the root bundle", allowEmpty: false, environmentVariable: "WELTELIO_CA_PASSPHRASE");
+            var passphrase = Passphrase.Read("Passphrase of the root bundle", confirm: false, environmentVariable: "WELTELIO_CA_PASSPHRASE");
             try
             {
                 return (bundle, MaintenanceKeys.Decrypt(bundle.MaintenanceRootKeyPem, passphrase));
@@ -66,7 +66,7 @@ namespace WelteLio.CLI.Commands.Maintenance
         public static System.Security.Cryptography.ECDsa SigningKey(string keyPath)
         {
             var pem = File.ReadAllText(keyPath);
-            var passphrase = Passphrase.Read($"Passphrase of {Path.GetFileName(keyPath)}", allowEmpty: false, environmentVariable: "WELTELIO_MAINTENANCE_PASSPHRASE");
+            var passphrase = Passphrase.Read($"Passphrase of {Path.GetFileName(keyPath)}", confirm: false, environmentVariable: "WELTELIO_MAINTENANCE_PASSPHRASE");
             try
             {
                 return MaintenanceKeys.Decrypt(pem, passphrase);

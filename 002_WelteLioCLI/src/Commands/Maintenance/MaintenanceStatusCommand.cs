@@ -8,7 +8,7 @@ using WelteLio.CLI.Options;
 using WelteLio.Shared.Maintenance;
 using WelteLio.Shared.Models.Hosts;
 using WelteLio.Shared.Services.Sentinel;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Commands.Maintenance
 {

@@ -15,6 +15,11 @@ public class ListModulesCommand : ResourceGetCommand<Module>
 
     private Dictionary<string, Module> _installed = new();
 
+    public ListModulesCommand() : base("list", "List the modules on this host, or what the Registry offers", "Modules", new PrereleaseOption())
+    {
+        Add(_available);
+    }
+
     protected override async Task<IReadOnlyList<Module>> GetResourcesAsync()
     {
         IModuleService moduleService = GetRequiredService<IModuleService>();

@@ -8,9 +8,7 @@ using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Models;
 using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;
-using WelteLio.CLI.Setup;
 using WelteLio.Shared;
-using WelteLio.Shared.Models.Identity;
 using WelteLio.Shared.Models.Registry;
 using Bellemex.Toolbox.Logging;
 
@@ -93,7 +91,7 @@ public class RegistryInitCommand : BaseCommand
         await SetupSteps.InstallFromAsync(
             new InstallerServices(httpClientFactory, storageService, registryConfig, GetRequiredService<IModuleManifestService>(), cliConfigService),
             upstreamUrl, upstreamToken,
-            new ModuleArgument(ModuleName));
+            [ModuleName]);
 
         // The local tokens: the CLI's local registry.token takes the read one.
         string localReadToken = SetupSteps.GenerateToken();

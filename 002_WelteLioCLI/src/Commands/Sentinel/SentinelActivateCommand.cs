@@ -120,7 +120,7 @@ public class SentinelActivateCommand : BaseCommand
         if (services.All(s => s.Name != "sentinel"))
         {
             await serviceService.CreateServiceAsync(
-                "sentinel", "sentinel", configPath, disableUploads: false, updateRuleset: false);
+                "sentinel", "sentinel", configPath, privileged: false, allowNetBind: false);
         }
 
         await serviceService.EnableServiceAsync("sentinel");

@@ -2,7 +2,6 @@ using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using WelteLio.CLI.Services;
-using WelteLio.CLI.Setup;
 using WelteLio.Shared;
 
 namespace WelteLio.CLI.Commands.Sentinel;

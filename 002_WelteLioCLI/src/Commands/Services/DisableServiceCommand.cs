@@ -1,3 +1,4 @@
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Arguments;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Models;

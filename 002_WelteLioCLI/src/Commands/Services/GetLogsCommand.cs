@@ -1,3 +1,4 @@
+using Bellemex.Toolbox.Logging;
 using System.ComponentModel;
 using System.Diagnostics;
 using WelteLio.CLI.Arguments;

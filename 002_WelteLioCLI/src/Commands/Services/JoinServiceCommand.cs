@@ -218,7 +218,7 @@ public class JoinServiceCommand : BaseCommand
         // The host's storage layout is made where it is missing.
         if (OperatingSystem.IsLinux())
         {
-            foreach (var item in await StorageLayout.EnsureAsync(log: LogMessage.AsWarning))
+            foreach (var item in await StorageLayout.EnsureAsync(warn: LogMessage.AsWarning))
             {
                 LogMessage.AsInfo(item);
             }

@@ -1,3 +1,4 @@
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Commands.Resources;
 using WelteLio.CLI.Options;
 using WelteLio.Shared.Models.Sentinel;

@@ -2,7 +2,7 @@ using System.CommandLine;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
-using Talaryon.Toolbox.Logging;
+using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Models;
 using WelteLio.CLI.Services;
@@ -177,8 +177,8 @@ public class HardenCommand : BaseCommand
         {
             try
             {
-                var configuration = new Talaryon.Toolbox.Configuration.TalaryonConfiguration();
-                configuration.AddConsoleParameters(new[] { "--config=" + path });
+                var configuration = new WelteLio.Shared.Configuration.TalaryonConfiguration();
+                configuration.AddCommandLineArgs(new[] { "--config=" + path }).AddYamlFile();
 
                 var http = configuration.Get<HttpConfiguration>();
                 var grpc = configuration.Get<GrpcConfiguration>();
@@ -339,7 +339,7 @@ public class HardenCommand : BaseCommand
             var runsAsRoot = unit.Contains("User=root", StringComparison.Ordinal);
             var bindsNetwork = unit.Contains("CAP_NET_BIND_SERVICE", StringComparison.Ordinal);
 
-            if (await SystemdSandbox.WriteAsync(systemdName, service.Module, runsAsRoot, bindsNetwork, service.ConfigPath))
+            if (await WelteLio.Shared.Hosts.SystemdSandbox.WriteAsync(systemdName, service.Module, runsAsRoot, bindsNetwork, service.ConfigPath))
             {
                 sandboxed.Add(service.Name);
             }

@@ -1,6 +1,5 @@
 using System.Security.Cryptography.X509Certificates;
 using StackExchange.Redis;
-using Bellemex.Toolbox.Configuration;
 using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Exceptions;
 using WelteLio.CLI.Options;
@@ -35,13 +34,13 @@ public class ValkeyStatusCommand : BaseCommand
                       ?? throw new UserErrorException(
                           $"No shared Valkey on this host: `weltelio module install valkey`, then `weltelio service create valkey --module valkey`.");
 
-        var configuration = new BellemexConfiguration();
+        var configuration = new TalaryonConfiguration();
 
-        // Without a readable .env, the configuration falls back to whatever BellemexConfiguration
+        // Without a readable .env, the configuration falls back to whatever TalaryonConfiguration
         // holds by default.
         if (service.ConfigPath is { } envPath && File.Exists(envPath))
         {
-            configuration.AddConsoleParameters([$"--config={envPath}"]);
+            configuration.AddCommandLineArgs([$"--config={envPath}"]).AddYamlFile();
         }
 
         var storage = configuration.Get<GlobalConfiguration>().StoragePath;
