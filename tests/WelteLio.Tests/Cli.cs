@@ -9,6 +9,20 @@ public sealed class Cli : IDisposable
 
     public (int ExitCode, string Output, string Error) Run(params string[] args)
     {
+        using var process = Start(args);
+        var output = process.StandardOutput.ReadToEndAsync();
+        var error = process.StandardError.ReadToEndAsync();
+        if (!process.WaitForExit(60_000))
+        {
+            process.Kill(true);
+            throw new TimeoutException("weltelio " + string.Join(' ', args) + " did not end");
+        }
+        return (process.ExitCode, output.Result, error.Result);
+    }
+
+    /// <summary>Starts <c>weltelio</c> without waiting for it; its output and error are redirected.</summary>
+    public Process Start(params string[] args)
+    {
         var start = new ProcessStartInfo("dotnet")
         {
             RedirectStandardOutput = true,
@@ -19,16 +33,9 @@ public sealed class Cli : IDisposable
         foreach (var arg in args) start.ArgumentList.Add(arg);
         start.Environment["HOME"] = Home;
 
-        using var process = Process.Start(start)!;
+        var process = Process.Start(start)!;
         process.StandardInput.Close();
-        var output = process.StandardOutput.ReadToEndAsync();
-        var error = process.StandardError.ReadToEndAsync();
-        if (!process.WaitForExit(60_000))
-        {
-            process.Kill(true);
-            throw new TimeoutException("weltelio " + string.Join(' ', args) + " did not end");
-        }
-        return (process.ExitCode, output.Result, error.Result);
+        return process;
     }
 
     public void Dispose() => Directory.Delete(Home, true);
