@@ -294,7 +294,7 @@ public class ServiceService : IServiceService
         // Check if running as root
         var isRunningAsRoot = Environment.GetEnvironmentVariable("USER") == "root" ||
                               Environment.GetEnvironmentVariable("LOGNAME") == "root" ||
-                              System.Diagnostics.Process.GetCurrentProcess().Id == 0;
+                              Environment.IsPrivilegedProcess;
 
         if (!isRunningAsRoot)
         {
@@ -306,9 +306,9 @@ public class ServiceService : IServiceService
         await File.WriteAllTextAsync(serviceFilePath, serviceFileContent);
 
         // Containment drop-in for the service unit.
-        if (await SystemdSandbox.WriteAsync(systemdServiceName, module, privileged, allowNetBind, actualConfigPath))
+        if (await WelteLio.Shared.Hosts.SystemdSandbox.WriteAsync(systemdServiceName, module, privileged, allowNetBind, actualConfigPath))
             Logging.LogMessage.AsInfo(
-                $"Sandboxed {name}: {SystemdSandbox.DropInDirectory(systemdServiceName)}/10-sandbox.conf");
+                $"Sandboxed {name}: {WelteLio.Shared.Hosts.SystemdSandbox.DropInDirectory(systemdServiceName)}/10-sandbox.conf");
 
         // A Warden module gets its executor unit beside the service.
         var executor = WardenExecutorUnits.IsWarden(module) && await WardenExecutorUnits.InstallAsync(name, moduleDirectory, Path.GetFileName(executablePath), actualConfigPath, Logging.LogMessage.AsWarning);
@@ -387,7 +387,7 @@ public class ServiceService : IServiceService
         try
         {
             // The containment drop-in directory is not removed together with the service file.
-            var dropInDirectory = SystemdSandbox.DropInDirectory(systemdServiceName);
+            var dropInDirectory = WelteLio.Shared.Hosts.SystemdSandbox.DropInDirectory(systemdServiceName);
             if (Directory.Exists(dropInDirectory))
                 Directory.Delete(dropInDirectory, recursive: true);
 
