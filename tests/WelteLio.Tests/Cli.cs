@@ -7,6 +7,12 @@ public sealed class Cli : IDisposable
 {
     public string Home { get; } = Directory.CreateTempSubdirectory("weltelio-home-").FullName;
 
+    /// <summary>The folder the program runs in; the test's own when unset.</summary>
+    public string? WorkingDirectory { get; set; }
+
+    /// <summary>Environment variables each run gets besides <c>HOME</c>.</summary>
+    public Dictionary<string, string> Variables { get; } = new();
+
     public (int ExitCode, string Output, string Error) Run(params string[] args)
     {
         var start = new ProcessStartInfo("dotnet")
@@ -18,6 +24,8 @@ public sealed class Cli : IDisposable
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "weltelio.dll"));
         foreach (var arg in args) start.ArgumentList.Add(arg);
         start.Environment["HOME"] = Home;
+        foreach (var (name, value) in Variables) start.Environment[name] = value;
+        if (WorkingDirectory is not null) start.WorkingDirectory = WorkingDirectory;
 
         using var process = Process.Start(start)!;
         process.StandardInput.Close();
