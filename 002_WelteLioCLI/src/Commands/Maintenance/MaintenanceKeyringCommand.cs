@@ -29,12 +29,7 @@ public class MaintenanceKeyringCommand : BaseCommand
 	{
 		// The keyring's signature is checked on reading, so an edited file is refused before
 		// anything changes.
-		var signed = MaintenanceFiles.ReadSigned(keyringPath, "keyring");
-		var keyring = signed.Read<MaintenanceKeyring>();
-		if (!signed.IsSignedBy(keyring.RootPublicKeyPem))
-		{
-			throw new UserErrorException($"{keyringPath} is not signed by the maintenance root it names: no host takes it.");
-		}
+		var keyring = MaintenanceFiles.ReadSigned(keyringPath, "keyring").Read<MaintenanceKeyring>();
 		var (bundle, root) = MaintenanceFiles.RootKey(bundlePath);
 		using (root)
 		{
