@@ -1,0 +1,132 @@
+// Stand-in for the product's Registry server, with only what the CLI calls (RegistryService,
+// SetupSteps, RegistryInitCommand): it serves the modules of a data folder (ModuleFolder), takes
+// the X-Api-Token it was started with or a pull token it minted, and mints pull tokens.
+//   serve: --data <folder> --urls <url> --token <token> [--token ...] [--cert <pem> --key <pem>]
+//   sign:  sign --data <folder> --module <name> --version <version> --key <private key pem>
+using System.Collections.Concurrent;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using WelteLio.Shared.Models.Registry;
+
+namespace Stubs.Registry;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        try
+        {
+            if (args.Length > 0 && args[0] == "sign")
+            {
+                var path = ReleaseSigner.Run(Pairs(args[1..]));
+                Console.WriteLine($"Signed: {path}");
+                return 0;
+            }
+
+            Build(args).Run();
+            return 0;
+        }
+        catch (Exception ex) when (ex is ArgumentException or IOException or CryptographicException)
+        {
+            Console.Error.WriteLine(ex.Message);
+            return 1;
+        }
+    }
+
+    /// <summary>The server for these arguments, not started yet.</summary>
+    public static WebApplication Build(string[] args)
+    {
+        var options = Pairs(args);
+        var modules = new ModuleFolder(Required(options, "--data"));
+        if (!options["--token"].Any(t => t.Length > 0))
+            throw new ArgumentException("--token is required (one or more).");
+        var tokens = new AccessTokens(options["--token"].Where(t => t.Length > 0));
+
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = [] });
+        builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+        builder.WebHost.UseUrls(Required(options, "--urls"));
+        if (options["--cert"].LastOrDefault() is { } cert)
+        {
+            var certificate = X509Certificate2.CreateFromPemFile(cert, Required(options, "--key"));
+            builder.WebHost.ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
+        }
+
+        var app = builder.Build();
+
+        // Every /api call but the minting needs a token this Registry takes.
+        app.Use(async (context, next) =>
+        {
+            var path = context.Request.Path;
+            if (path.StartsWithSegments("/api") && !path.StartsWithSegments("/api/tokens/pull")
+                && !tokens.Reads(context.Request.Headers["X-Api-Token"].ToString()))
+            {
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                return;
+            }
+            await next();
+        });
+
+        // What `registry init` waits for once the local Registry runs.
+        app.MapGet("/health", () => "Healthy");
+
+        app.MapGet("/api/Modules", () => modules.List());
+        app.MapGet("/api/Modules/{module}", (string module) =>
+            modules.Find(module) is { } info ? Results.Ok(info) : Results.NotFound());
+        app.MapGet("/api/Modules/{module}/{version}", (string module, string version) =>
+            modules.Find(module, version) is { } info ? Results.Ok(info) : Results.NotFound());
+        app.MapGet("/api/Modules/{module}/{version}/signature", (string module, string version) =>
+            modules.Signature(module, version) is { } path ? Results.File(path, "application/json") : Results.NotFound());
+        app.MapGet("/api/Modules/{module}/{version}/download", (string module, string version, string? architecture) =>
+            modules.Archive(module, version, architecture) is { } path ? Results.File(path, "application/gzip") : Results.NotFound());
+
+        // The product mints for a user signed in at its Identity (Bearer); this stand-in has no
+        // Identity, so one of its start tokens stands for that user's access token.
+        app.MapPost("/api/tokens/pull", (HttpRequest request, PullTokenRequest pull) =>
+        {
+            var authorization = request.Headers.Authorization.ToString();
+            var caller = authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
+                ? authorization[7..].Trim()
+                : request.Headers["X-Api-Token"].ToString();
+            if (!tokens.Mints(caller))
+                return Results.Unauthorized();
+            if (string.IsNullOrWhiteSpace(pull.Customer) || pull.ExpiresInDays is <= 0)
+                return Results.BadRequest("A pull token needs a customer, and a positive expiresInDays if any.");
+            return Results.Ok(tokens.Mint(pull.ExpiresInDays));
+        });
+
+        return app;
+    }
+
+    /// <summary>The arguments as <c>--name value</c> pairs; a name may come more than once.</summary>
+    internal static ILookup<string, string> Pairs(string[] args)
+    {
+        if (args.Length % 2 != 0 || args.Where((_, i) => i % 2 == 0).Any(a => !a.StartsWith("--")))
+            throw new ArgumentException("Expected --name value pairs; see stubs/Registry/Program.cs.");
+        return Enumerable.Range(0, args.Length / 2).ToLookup(i => args[2 * i], i => args[2 * i + 1]);
+    }
+
+    internal static string Required(ILookup<string, string> options, string name) =>
+        options[name].LastOrDefault() ?? throw new ArgumentException($"{name} is required.");
+}
+
+/// <summary>The tokens the stand-in takes: those it was started with, and the pull tokens it minted
+/// (kept in memory, until they expire or the stand-in stops).</summary>
+public sealed class AccessTokens(IEnumerable<string> started)
+{
+    private readonly HashSet<string> _started = started.ToHashSet(StringComparer.Ordinal);
+    private readonly ConcurrentDictionary<string, DateTime?> _minted = new();
+
+    public bool Mints(string token) => _started.Contains(token);
+
+    public bool Reads(string token) =>
+        _started.Contains(token)
+        || (_minted.TryGetValue(token, out var expiresAt) && (expiresAt is null || expiresAt > DateTime.UtcNow));
+
+    public PullTokenResponse Mint(int? expiresInDays)
+    {
+        var token = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(32));
+        DateTime? expiresAt = expiresInDays is { } days ? DateTime.UtcNow.AddDays(days) : null;
+        _minted[token] = expiresAt;
+        return new PullTokenResponse { Token = token, InstallId = Guid.NewGuid().ToString(), ExpiresAt = expiresAt };
+    }
+}
