@@ -7,6 +7,9 @@ public sealed class Cli : IDisposable
 {
     public string Home { get; } = Directory.CreateTempSubdirectory("weltelio-home-").FullName;
 
+    /// <summary>Variables the program gets besides HOME.</summary>
+    public Dictionary<string, string> Environment { get; } = [];
+
     public (int ExitCode, string Output, string Error) Run(params string[] args)
     {
         var start = new ProcessStartInfo("dotnet")
@@ -18,6 +21,7 @@ public sealed class Cli : IDisposable
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "weltelio.dll"));
         foreach (var arg in args) start.ArgumentList.Add(arg);
         start.Environment["HOME"] = Home;
+        foreach (var (name, value) in Environment) start.Environment[name] = value;
 
         using var process = Process.Start(start)!;
         process.StandardInput.Close();
