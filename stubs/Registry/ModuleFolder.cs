@@ -7,7 +7,7 @@
 using System.Security.Cryptography;
 using WelteLio.Shared.Models.Registry;
 
-namespace Stubs.Registry;
+namespace WelteLio.Stubs.Registry;
 
 public sealed class ModuleFolder(string root)
 {

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using WelteLio.Shared.Models.Registry;
 
-namespace Stubs.Registry;
+namespace WelteLio.Stubs.Registry;
 
 public static class Program
 {

@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using WelteLio.Shared.Releases;
 
-namespace Stubs.Registry;
+namespace WelteLio.Stubs.Registry;
 
 public static class ReleaseSigner
 {
