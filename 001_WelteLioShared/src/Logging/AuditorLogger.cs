@@ -1,5 +1,4 @@
 using System;
-using Bellemex.Toolbox.Configuration.Sections;
 using WelteLio.Shared.Models.Auditor;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

@@ -1,6 +1,5 @@
-using Bellemex.Toolbox.Configuration;
+using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Extensions;
-using WelteLio.Shared.Options;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -11,7 +10,7 @@ namespace WelteLio.Shared.Logging;
 public static class LoggingBuilderExtensions
 {
     public static ILoggingBuilder AddAuditorLogging(
-        this ILoggingBuilder builder, Bellemex.Toolbox.Configuration.BellemexConfiguration conf, string? serviceId = null, string source = "logging")
+        this ILoggingBuilder builder, TalaryonConfiguration conf, string? serviceId = null, string source = "logging")
     {
         builder.Services.AddAuditorService(conf, serviceId, source);
         builder.AddConfiguration();

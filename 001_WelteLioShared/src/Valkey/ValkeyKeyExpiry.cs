@@ -6,16 +6,6 @@ using Talaryon.Toolbox.Services.Valkey;
 
 using WelteLio.Shared.Configuration;
 
-/// <summary>Setting an expiry on a key that already has a value.</summary>
-/// <remarks>
-/// The toolbox's <see cref="IValkeyService"/> gives a key an expiry only while the value is being written; this sets one on a key that already exists.
-/// </remarks>
-public interface IValkeyKeyExpiry
-{
-    /// <summary>Gives the key an expiry, replacing any it had.</summary>
-    Task<bool> ExpireAsync(string key, TimeSpan expiry);
-}
-
 /// <summary>
 /// Lets code holding only an IValkeyService set an expiry when the object behind it supports one.
 /// </summary>

@@ -1,7 +1,6 @@
 using System.Net.Http;
 using Grpc.Net.Client;
 using Microsoft.Extensions.Logging;
-using WelteLio.Grpc;
 using WelteLio.Shared.Services.Sentinel;
 
 namespace WelteLio.Shared.Grpc.Clients;

@@ -59,9 +59,8 @@ namespace WelteLio.Shared.Grpc.Clients;
             {
                 try
                 {
-                    var token = await _sentinelClient.RequestTokenAsync(
+                    var token = await _sentinelClient.RequestServiceTokenAsync(
                         ServiceId,
-                        TokenType.Access,
                         RequiredCapabilities.Count > 0 ? new List<string>(RequiredCapabilities) : null,
                         TokenExpiration,
                         cancellationToken);
