@@ -28,7 +28,7 @@ public class GrpcTokenManager
     /// Sentinel gives none.
     /// </summary>
     public async Task<string> GetValidTokenAsync(string serviceId, IReadOnlyList<string>? requiredCapabilities,
-        TimeSpan expiration, CancellationToken cancellationToken = default)
+        TimeSpan? expiration, CancellationToken cancellationToken = default)
     {
         var capabilities = requiredCapabilities is { Count: > 0 } ? requiredCapabilities.ToList() : null;
         var key = serviceId + "|" + string.Join(",", capabilities ?? []);

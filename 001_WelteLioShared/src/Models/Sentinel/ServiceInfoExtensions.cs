@@ -1,4 +1,7 @@
-namespace WelteLio.Shared.Models.Sentinel;
+using WelteLio.Shared.Models.Sentinel;
+
+// In the library's root namespace, so every Shared caller finds it without a using.
+namespace WelteLio.Shared;
 
 public static class ServiceInfoExtensions
 {

@@ -14,7 +14,7 @@ public interface IIdentityClient
     /// <param name="serviceToken">Service-management token for the P-state owner.</param>
     /// <param name="request">Client display name and owner identity.</param>
     /// <param name="cancellationToken">Cancellation.</param>
-    Task<OidcClientRegistrationResponse> RegisterOidcClientAsync(
+    Task<OidcClientRegistrationResponse?> RegisterOidcClientAsync(
         string serviceToken,
         OidcClientRegistrationRequest request,
         CancellationToken cancellationToken = default);

@@ -1,9 +1,9 @@
 using WelteLio.Shared.Models.Sentinel;
-using Talaryon.Toolbox;
+using Bellemex.Toolbox;
 
 namespace WelteLio.Shared.Services.Identity;
 
-public class IdentityServiceOptions : TalaryonOptions<IdentityServiceOptions>
+public class IdentityServiceOptions : BellemexOptions<IdentityServiceOptions>
 {
     public string? Url { get; set; }
     public string? Token { get; set; }
