@@ -12,5 +12,8 @@ public enum ClientCertificates
     Optional = 1,
 
     /// <summary>Require a client certificate and enforce CA-chain validation where the host wires it.</summary>
-    Required = 2
+    Required = 2,
+
+    /// <summary>Ask for no client certificate.</summary>
+    NoCertificate = 3
 }

@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
+using Bellemex.Toolbox.Tasks;
+
 using YamlDotNet.Serialization;
 
 namespace WelteLio.Shared.Configuration;
@@ -41,7 +43,7 @@ public class TalaryonConfigurationException : Exception
 /// Centralized configuration system with ASP.NET Core-style configuration sources.
 /// Command line arguments take precedence over YAML file values.
 /// </summary>
-public sealed class TalaryonConfiguration : IDisposable
+public sealed class TalaryonConfiguration : IDisposable, ITaskConfiguration
 {
     /// <summary>
     /// All three maps ignore case. _cachedValues is the merged view that every lookup reads. A

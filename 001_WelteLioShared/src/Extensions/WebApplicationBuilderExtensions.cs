@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Bellemex.Toolbox.Configuration;
+using Bellemex.Toolbox;
 using Bellemex.Toolbox.Services;
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Extensions;
@@ -29,7 +29,7 @@ namespace WelteLio.Shared.Extensions
         /// <param name="configuration">Configuration to validate</param>
         /// <param name="customMessage">Custom error message for missing configuration</param>
         /// <exception cref="Exception">Thrown if Sentinel configuration is missing or invalid</exception>
-        public static void ValidateSentinelConfiguration(this BellemexConfiguration configuration, string? customMessage = null)
+        public static void ValidateSentinelConfiguration(this TalaryonConfiguration configuration, string? customMessage = null)
         {
             // All three fields are checked in order and the first missing one throws; an empty
             // string passes the URL and token checks, because only null is rejected.
@@ -55,7 +55,7 @@ namespace WelteLio.Shared.Extensions
         /// <param name="customMessage">Custom error message</param>
         /// <returns>Validated IPEndPoint</returns>
         /// <exception cref="Exception">Thrown if endpoint is invalid</exception>
-        public static IPEndPoint GetSentinelEndpoint(this BellemexConfiguration configuration, string? customMessage = null)
+        public static IPEndPoint GetSentinelEndpoint(this TalaryonConfiguration configuration, string? customMessage = null)
         {
             var config = configuration.Get<SentinelConfiguration>();
             var errorPrefix = string.IsNullOrEmpty(customMessage) ? string.Empty : $"{customMessage}: ";
@@ -93,7 +93,7 @@ namespace WelteLio.Shared.Extensions
             // so BellemexConfiguration must already be registered (SetupApiService does this
             // first) or GetRequiredService throws; singletons created here are not shared with the
             // app's own container.
-            var configuration = builder.Services.BuildServiceProvider().GetRequiredService<BellemexConfiguration>();
+            var configuration = builder.Services.BuildServiceProvider().GetRequiredService<TalaryonConfiguration>();
             var globalConfig = configuration.Get<GlobalConfiguration>();
             // Path precedence is the explicit argument, then the global configuration, then the
             // built-in default; a null at each level falls through to the next.
@@ -139,7 +139,7 @@ namespace WelteLio.Shared.Extensions
         {
             // Same second-container lookup as ConfigureKestrelHttps; the configuration service
             // must be registered before this call.
-            var configuration = builder.Services.BuildServiceProvider().GetRequiredService<BellemexConfiguration>();
+            var configuration = builder.Services.BuildServiceProvider().GetRequiredService<TalaryonConfiguration>();
             var globalConfig = configuration.Get<GlobalConfiguration>();
             var finalCertPath = certificatePath ?? globalConfig.CertificatePath ?? DefaultCertificatePath;
             var finalKeyPath = certificateKeyPath ?? globalConfig.CertificateKey ?? DefaultCertificateKeyPath;
@@ -187,7 +187,7 @@ namespace WelteLio.Shared.Extensions
             string? certificatePath = null,
             string? certificateKeyPath = null)
         {
-            var configuration = builder.Services.BuildServiceProvider().GetRequiredService<BellemexConfiguration>();
+            var configuration = builder.Services.BuildServiceProvider().GetRequiredService<TalaryonConfiguration>();
             var globalConf = configuration.Get<GlobalConfiguration>();
 
             // The certificate paths are resolved and the files loaded inside the listen callback,
@@ -231,7 +231,7 @@ namespace WelteLio.Shared.Extensions
         /// <returns>WebApplicationBuilder for chaining</returns>
         public static WebApplicationBuilder SetupApiService(
             this WebApplicationBuilder builder,
-            BellemexConfiguration configuration,
+            TalaryonConfiguration configuration,
             ServiceType serviceType,
             string? serviceName = null,
             IReadOnlyList<string>? capabilities = null,
@@ -288,7 +288,7 @@ namespace WelteLio.Shared.Extensions
         /// <returns>WebApplicationBuilder for chaining</returns>
         public static WebApplicationBuilder SetupSentinelService(
             this WebApplicationBuilder builder,
-            BellemexConfiguration configuration,
+            TalaryonConfiguration configuration,
             ServiceType serviceType,
             string? serviceName = null,
             IReadOnlyList<string>? capabilities = null,

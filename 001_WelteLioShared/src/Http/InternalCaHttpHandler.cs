@@ -3,7 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Services.Sentinel;
 using WelteLio.Shared.Tasks;
-using Talaryon.Toolbox.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 

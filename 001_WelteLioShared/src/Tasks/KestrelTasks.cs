@@ -13,8 +13,11 @@ using Microsoft.AspNetCore.Server.Kestrel.Https;
 using Microsoft.Net.Http.Headers;
 using Microsoft.AspNetCore.RateLimiting;
 using Microsoft.Extensions.Diagnostics.HealthChecks;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
-using Talaryon.Toolbox.Tasks;
+using Bellemex.Toolbox;
+using Bellemex.Toolbox.Tasks;
 
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Extensions;

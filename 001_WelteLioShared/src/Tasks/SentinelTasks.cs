@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Builder;
 
-using Talaryon.Toolbox.Tasks;
+using Bellemex.Toolbox.Tasks;
 
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Extensions;

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Builder;
 
 using Microsoft.Extensions.Logging;
 
-using Talaryon.Toolbox.Tasks;
+using Bellemex.Toolbox.Tasks;
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Docker;
 

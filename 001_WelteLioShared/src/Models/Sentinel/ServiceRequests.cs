@@ -31,6 +31,11 @@ public class SentinelSigningKeys
     [JsonPropertyName("nextKeyId")] public string? NextKeyId { get; set; }
     [JsonPropertyName("previousKeyId")] public string? PreviousKeyId { get; set; }
     [JsonPropertyName("keyPem")] public string? KeyPem { get; set; }
+    [JsonPropertyName("currentKeyPem")] public string? CurrentKeyPem { get; set; }
+    [JsonPropertyName("nextKeyPem")] public string? NextKeyPem { get; set; }
+    [JsonPropertyName("previousKeyPem")] public string? PreviousKeyPem { get; set; }
+    /// <summary>Until when tokens signed with the previous key are still accepted.</summary>
+    [JsonPropertyName("previousKeyValidUntil")] public DateTimeOffset? PreviousKeyValidUntil { get; set; }
 }
 
 /// <summary>What a service asks <c>api/tokens/service-token</c> for.</summary>

@@ -19,4 +19,11 @@ public interface ISentinelRegistrationService
     /// is null rather than an interface change so no embedder is edited.
     /// </summary>
     ServiceType? OwnServiceType => null;
+
+    /// <summary>
+    /// Takes a token Sentinel pushes to this service (<c>api/sentinel/callback</c>); a registration
+    /// that keeps none refuses it.
+    /// </summary>
+    Task HandleTokenCallback(TokenCallbackRequest callback)
+        => throw new NotSupportedException("This service takes no token callbacks from Sentinel");
 }
