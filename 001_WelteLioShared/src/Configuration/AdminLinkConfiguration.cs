@@ -1,12 +1,9 @@
-using Bellemex.Toolbox.Configuration;
-
 namespace WelteLio.Shared.Configuration;
 
 /// Where the admin console is reached by users. Absent, no link is given.
 public class AdminLinkConfiguration
 {
-    [ConfigurationMap("admin:url")]
-    [ParameterMap("--admin-url")]
+    [ConfigurationValue("admin:url")]
     public string Url { get; set; }
 
     /// The url as a link may safely carry: absolute, http(s), trimmed of a trailing slash.

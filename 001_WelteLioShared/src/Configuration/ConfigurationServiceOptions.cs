@@ -1,11 +1,11 @@
-using Talaryon.Toolbox;
+using Bellemex.Toolbox;
 
 namespace WelteLio.Shared.Configuration;
 
 /// <summary>
 /// Configuration options for configuration services.
 /// </summary>
-public class ConfigurationServiceOptions : TalaryonOptions<ConfigurationServiceOptions>
+public class ConfigurationServiceOptions : BellemexOptions<ConfigurationServiceOptions>
 {
     /// <summary>
     /// Gets or sets the YAML file path containing configuration settings.

@@ -18,6 +18,12 @@ public class ValkeyConfiguration
     public int Port { get; set; } = 6379;
 
     /// <summary>
+    /// Gets or sets the ACL user name for Valkey/Redis authentication (null: the default user).
+    /// </summary>
+    [ConfigurationValue("valkey:user")]
+    public string? User { get; set; } = null;
+
+    /// <summary>
     /// Gets or sets the password for Valkey/Redis authentication.
     /// </summary>
     [ConfigurationValue("valkey:password")]

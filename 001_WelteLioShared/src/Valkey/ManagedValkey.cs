@@ -114,7 +114,7 @@ public sealed record ManagedValkey(string Owner, string DisplayName, int Default
     /// managed Valkey on loopback, with the stored password. An unmanaged service's is what the
     /// section says.
     /// </summary>
-    public ValkeyConfiguration Connection(Talaryon.Toolbox.Configuration.TalaryonConfiguration configuration, string storagePath)
+    public ValkeyConfiguration Connection(TalaryonConfiguration configuration, string storagePath)
     {
         var valkey = configuration.Get<ValkeyConfiguration>();
         var managed = configuration.Get<ManagedValkeyConfiguration>();

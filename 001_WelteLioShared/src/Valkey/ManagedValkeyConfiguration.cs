@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 using StackExchange.Redis;
-using Talaryon.Toolbox.Configuration;
+using WelteLio.Shared.Configuration;
 
 namespace WelteLio.Shared.Valkey;
 
@@ -11,37 +11,37 @@ namespace WelteLio.Shared.Valkey;
 public class ManagedValkeyConfiguration
 {
     /// <summary>Whether a Valkey of its own is used; left unset, the other settings decide.</summary>
-    [ConfigurationMap("valkey:managed")]
+    [ConfigurationValue("valkey:managed")]
     public bool? Managed { get; set; }
 
     /// <summary>
     /// Whether the Valkey is shared; a shared one is never managed.
     /// </summary>
-    [ConfigurationMap("valkey:shared")]
+    [ConfigurationValue("valkey:shared")]
     public bool Shared { get; set; }
 
     /// <summary>
     /// Where an outside Valkey listens.
     /// </summary>
-    [ConfigurationMap("valkey:host")]
+    [ConfigurationValue("valkey:host")]
     public string? ConfiguredHost { get; set; }
 
     /// <summary>
     /// The password of an outside Valkey.
     /// </summary>
-    [ConfigurationMap("valkey:password")]
+    [ConfigurationValue("valkey:password")]
     public string? ConfiguredPassword { get; set; }
 
     /// <summary>
     /// The Valkey user name of an outside Valkey.
     /// </summary>
-    [ConfigurationMap("valkey:user")]
+    [ConfigurationValue("valkey:user")]
     public string? ConfiguredUser { get; set; }
 
     /// <summary>
     /// The port of a managed one.
     /// </summary>
-    [ConfigurationMap("valkey:managedPort")]
+    [ConfigurationValue("valkey:managedPort")]
     public int? ManagedPort { get; set; }
 
     /// <summary>

@@ -4,8 +4,7 @@ using StackExchange.Redis;
 
 using Microsoft.Extensions.Logging;
 
-using Talaryon.Toolbox.Services.Valkey;
-using Talaryon.Toolbox.Configuration;
+using WelteLio.Shared.Services.Valkey;
 
 using WelteLio.Shared.Configuration;
 

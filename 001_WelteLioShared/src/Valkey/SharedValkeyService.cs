@@ -4,8 +4,7 @@ using Microsoft.Extensions.Logging;
 
 using StackExchange.Redis;
 
-using Talaryon.Toolbox.Configuration;
-using Talaryon.Toolbox.Services.Valkey;
+using WelteLio.Shared.Services.Valkey;
 
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Services.Sentinel;
@@ -60,7 +59,7 @@ public sealed class SharedValkeyService : IValkeyService, IDisposable, IValkeyKe
             // close it if what follows fails.
             _connection = await ConnectionMultiplexer.ConnectAsync(
                 SharedValkey.Options(valkey, endpoint,
-                    () => OwnCertificate.Get(storagePath, registration),
+                    () => OwnCertificate.Get(storagePath, registration, null),
                     certificate => Validate(certificate, storagePath, registration, endpoint),
                     logger));
 
@@ -130,7 +129,7 @@ public sealed class SharedValkeyService : IValkeyService, IDisposable, IValkeyKe
     {
         // Without the directory there is no CA to check against, so the certificate is refused
         // rather than accepted unchecked.
-        if (ServiceCertificateDirectory.Resolve(registration) is not { } directory)
+        if (ServiceCertificateDirectory.Resolve(registration, null) is not { } directory)
         {
             return "this service has no certificate of Sentinel's yet";
         }
@@ -155,7 +154,7 @@ public sealed class SharedValkeyService : IValkeyService, IDisposable, IValkeyKe
         {
             // Thrown as the library's own connection exception, so callers can handle it like a
             // lost connection.
-            throw new RedisConnectionException(ConnectionFailureType.NoConnectionAvailable,
+            throw new RedisConnectionException(ConnectionFailureType.UnableToConnect,
                 "The shared Valkey isn't connected yet (its address comes from Sentinel once this service is registered).");
         }
 

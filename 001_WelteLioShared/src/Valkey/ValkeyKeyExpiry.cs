@@ -2,7 +2,7 @@ namespace WelteLio.Shared.Valkey;
 
 using StackExchange.Redis;
 
-using Talaryon.Toolbox.Services.Valkey;
+using WelteLio.Shared.Services.Valkey;
 
 using WelteLio.Shared.Configuration;
 

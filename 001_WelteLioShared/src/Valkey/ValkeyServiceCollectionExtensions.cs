@@ -4,9 +4,7 @@ using Microsoft.Extensions.Logging;
 
 using StackExchange.Redis;
 
-using Talaryon.Toolbox.Configuration;
-using Talaryon.Toolbox.Services;
-using Talaryon.Toolbox.Services.Valkey;
+using WelteLio.Shared.Services.Valkey;
 
 using WelteLio.Shared.Configuration;
 using WelteLio.Shared.Services.Sentinel;

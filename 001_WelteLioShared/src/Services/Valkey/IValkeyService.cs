@@ -15,6 +15,28 @@ public interface IValkeyService : IDisposable
     Task<bool> SetStringAsync(string key, string value, TimeSpan? expiry = null);
 
     /// <summary>
+    /// Sets a string value only when the key doesn't exist yet.
+    /// </summary>
+    /// <returns>True if the value was set, false if the key already existed.</returns>
+    Task<bool> SetStringIfNotExistsAsync(string key, string value, TimeSpan? expiry = null);
+
+    /// <summary>
+    /// Takes the lock on a resource for the given time.
+    /// </summary>
+    /// <returns>The token that releases or extends the lock, or null when another holder has it.</returns>
+    Task<string?> AcquireLockAsync(string resource, TimeSpan expiry);
+
+    /// <summary>
+    /// Releases a lock taken with <see cref="AcquireLockAsync"/>, if the token still holds it.
+    /// </summary>
+    Task<bool> ReleaseLockAsync(string resource, string lockToken);
+
+    /// <summary>
+    /// Extends a lock taken with <see cref="AcquireLockAsync"/> to the given time from now, if the token still holds it.
+    /// </summary>
+    Task<bool> ExtendLockAsync(string resource, string lockToken, TimeSpan expiry);
+
+    /// <summary>
     /// Gets a cached string value.
     /// </summary>
     /// <param name="key">Cache key.</param>
