@@ -22,5 +22,8 @@ public enum PlanNodeState
     Stopped,
 
     /// <summary>This node's steps never launched.</summary>
-    Skipped
+    Skipped,
+
+    /// <summary>Nothing on this node was approved, so it does not run.</summary>
+    Blocked
 }

@@ -16,5 +16,8 @@ public enum PlanStepState
     Failed,
 
     /// <summary>The step was skipped.</summary>
-    Skipped
+    Skipped,
+
+    /// <summary>Approved, and not started yet.</summary>
+    Pending
 }

@@ -1,5 +1,5 @@
-using Talaryon.Toolbox;
-using Talaryon.Toolbox.Configuration;
+using Bellemex.Toolbox;
+using WelteLio.Shared.Configuration;
 
 namespace WelteLio.Shared.Services.MCP
 {
@@ -7,18 +7,15 @@ namespace WelteLio.Shared.Services.MCP
     /// Each property may come from a configuration key or a command-line switch; unset ones stay
     /// null.
     /// </summary>
-    public class McpClientOptions : TalaryonOptions<McpClientOptions>
+    public class McpClientOptions : BellemexOptions<McpClientOptions>
     {
-        [ConfigurationMap("mcp:endpoint")]
-        [ParameterMap("--mcp-endpoint")]
+        [ConfigurationValue("mcp:endpoint")]
         public string? Endpoint { get; set; }
 
-        [ConfigurationMap("mcp:token")]
-        [ParameterMap("--mcp-token")]
+        [ConfigurationValue("mcp:token")]
         public string? Token { get; set; }
 
-        [ConfigurationMap("mcp:defaultModel")]
-        [ParameterMap("--mcp-default-model")]
+        [ConfigurationValue("mcp:defaultModel")]
         public string? DefaultModel { get; set; }
 
     }

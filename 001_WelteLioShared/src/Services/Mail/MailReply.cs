@@ -1,4 +1,3 @@
-using WelteLio.Grpc;
 using WelteLio.Shared.Models.Mail;
 
 namespace WelteLio.Shared.Services.Mail;

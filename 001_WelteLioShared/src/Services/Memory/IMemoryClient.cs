@@ -1,3 +1,4 @@
+using WelteLio.Shared.Clients;
 using WelteLio.Shared.Models.Memory;
 
 namespace WelteLio.Shared.Services.Memory

@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using WelteLio.Shared.Diagnostics;
 using WelteLio.Shared.Models.Notificator;
 
 namespace WelteLio.Shared.Services.Notificator;
