@@ -69,7 +69,7 @@ public class HttpConfiguration
     public List<string> RateLimitPaths { get; set; } = [];
 
     [ConfigurationValue("http:rateLimitExemptLoopback")]
-    public bool RateLimitExemptLoopback { get; set; } = true;
+    public bool RateLimitExemptLoopback { get; set; }
 
     /// <summary>Extra sources of the content security policy's directives.</summary>
     [ConfigurationValue("http:csp:scriptSources")]
