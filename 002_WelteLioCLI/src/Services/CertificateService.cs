@@ -179,15 +179,7 @@ public class CertificateService : ICertificateService
             // One failing host doesn't stop the others; the failures are reported at the end.
             try
             {
-                var result = await RenewDueAsync(ValidateHostname(certificate.Hostname));
-                if (result.ExpiryDate != certificate.ExpiryDate)
-                {
-                    renewed.Add(result);
-                }
-                else
-                {
-                    LogMessage.AsInfo($"'{certificate.Hostname}' was left unchanged (certbot renews only within its own renewal window).");
-                }
+                renewed.Add(await RenewDueAsync(ValidateHostname(certificate.Hostname)));
             }
             catch (Exception ex)
             {
@@ -256,15 +248,15 @@ public class CertificateService : ICertificateService
     }
 
     /// <summary>
-    /// Renews a certificate already found due: through certbot when it has a lineage, else as a new
-    /// self-signed one.
+    /// Renews a certificate already found due: through certbot when it has a lineage (forced, as
+    /// certbot's own window is shorter than the 45 days used here), else as a new self-signed one.
     /// </summary>
     private async Task<Models.Certificate> RenewDueAsync(string hostname)
     {
         if (File.Exists(RenewalConfPath(hostname)))
         {
             LogMessage.AsInfo($"Renewing the Let's Encrypt certificate for '{hostname}' via certbot...");
-            await RunCertbotAsync($"renew --cert-name {hostname} --non-interactive");
+            await RunCertbotAsync($"renew --cert-name {hostname} --non-interactive --force-renewal");
             return await CopyFromLineageAsync(hostname);
         }
 
