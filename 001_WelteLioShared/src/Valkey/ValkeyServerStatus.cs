@@ -28,6 +28,9 @@ public sealed record ValkeyServerStatus(
             AbortOnConnectFail = false,
             ConnectTimeout = 5000,
             SyncTimeout = 5000,
+            // The handshake sends only what AdminRules allows, so its own refusals stay out of ACL LOG.
+            CommandMap = CommandMap.Create(["CLIENT", "CONFIG", "CLUSTER", "SELECT", "SUBSCRIBE"], available: false),
+            TieBreaker = "",
         };
 
     /// <summary>The server's state as the module sees it.</summary>

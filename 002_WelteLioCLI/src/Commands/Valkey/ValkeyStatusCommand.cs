@@ -88,7 +88,7 @@ public class ValkeyStatusCommand : BaseCommand
         }
 
         // Read from the .env files on disk, independently of the live connection.
-        var certificateExpires = CertificateExpiry();
+        var certificateExpires = CertificateExpiry(storage);
 
         if (JsonOutput)
         {
@@ -129,14 +129,14 @@ public class ValkeyStatusCommand : BaseCommand
         }
     }
 
-    private DateTime? CertificateExpiry()
+    private DateTime? CertificateExpiry(string storage)
     {
         var files = GetRequiredService<IStorageService>();
 
-        // The .env in the data directory first, then the module's own.
+        // The compose.env in the service's storage first, then the module's own .env.
         var envFile = new[]
         {
-            ValkeyServer.EnvFilePath(files.GetDataDirectory().FullName),
+            ValkeyServer.EnvFilePath(storage),
             Path.Combine(files.GetModuleDirectory().FullName, Module, ".env")
         }.FirstOrDefault(File.Exists);
 
@@ -158,7 +158,7 @@ public class ValkeyStatusCommand : BaseCommand
                 return null;
             }
 
-            using var cert = X509Certificate2.CreateFromPemFile(Path.Combine(certDir, "cert.crt"));
+            using var cert = X509Certificate2.CreateFromPem(File.ReadAllText(Path.Combine(certDir, "cert.crt")));
             return cert.NotAfter.ToUniversalTime();
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or
