@@ -2,6 +2,7 @@
 // SetupSteps, RegistryInitCommand): it serves the modules of a data folder (ModuleFolder), takes
 // the X-Api-Token it was started with or a pull token it minted, and mints pull tokens.
 //   serve: --data <folder> --urls <url> --token <token> [--token ...] [--cert <pem> --key <pem>]
+//   as the `registry` module: --config <registry.yaml> (RegistryYaml: the file `registry init` writes)
 //   sign:  sign --data <folder> --module <name> --version <version> --key <private key pem>
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -37,13 +38,14 @@ public static class Program
     public static WebApplication Build(string[] args)
     {
         var options = Pairs(args);
+        if (options["--config"].LastOrDefault() is { } config)
+            return RegistryYaml.Build(config);
         var modules = new ModuleFolder(Required(options, "--data"));
         if (!options["--token"].Any(t => t.Length > 0))
             throw new ArgumentException("--token is required (one or more).");
         var tokens = new AccessTokens(options["--token"].Where(t => t.Length > 0));
 
-        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = [] });
-        builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+        var builder = NewBuilder();
         builder.WebHost.UseUrls(Required(options, "--urls"));
         if (options["--cert"].LastOrDefault() is { } cert)
         {
@@ -51,7 +53,25 @@ public static class Program
             builder.WebHost.ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
         }
 
-        var app = builder.Build();
+        return Map(builder.Build(), modules, tokens, null);
+    }
+
+    internal static WebApplicationBuilder NewBuilder()
+    {
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = [] });
+        builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+        return builder;
+    }
+
+    /// <summary>The Registry's endpoints; with a mirror, what the folder lacks is asked of its upstream first.</summary>
+    internal static WebApplication Map(WebApplication app, ModuleFolder modules, AccessTokens tokens, Mirror? mirror)
+    {
+        async Task FromUpstream(string? module = null, string? version = null)
+        {
+            if (mirror is null) return;
+            if (module is null) await mirror.SyncAllAsync();
+            else if (version is null || modules.Find(module, version) is null) await mirror.SyncAsync(module);
+        }
 
         // Every /api call but the minting needs a token this Registry takes.
         app.Use(async (context, next) =>
@@ -69,15 +89,31 @@ public static class Program
         // What `registry init` waits for once the local Registry runs.
         app.MapGet("/health", () => "Healthy");
 
-        app.MapGet("/api/Modules", () => modules.List());
-        app.MapGet("/api/Modules/{module}", (string module) =>
-            modules.Find(module) is { } info ? Results.Ok(info) : Results.NotFound());
-        app.MapGet("/api/Modules/{module}/{version}", (string module, string version) =>
-            modules.Find(module, version) is { } info ? Results.Ok(info) : Results.NotFound());
-        app.MapGet("/api/Modules/{module}/{version}/signature", (string module, string version) =>
-            modules.Signature(module, version) is { } path ? Results.File(path, "application/json") : Results.NotFound());
-        app.MapGet("/api/Modules/{module}/{version}/download", (string module, string version, string? architecture) =>
-            modules.Archive(module, version, architecture) is { } path ? Results.File(path, "application/gzip") : Results.NotFound());
+        app.MapGet("/api/Modules", async () =>
+        {
+            await FromUpstream();
+            return modules.List();
+        });
+        app.MapGet("/api/Modules/{module}", async (string module) =>
+        {
+            await FromUpstream(module);
+            return modules.Find(module) is { } info ? Results.Ok(info) : Results.NotFound();
+        });
+        app.MapGet("/api/Modules/{module}/{version}", async (string module, string version) =>
+        {
+            await FromUpstream(module, version);
+            return modules.Find(module, version) is { } info ? Results.Ok(info) : Results.NotFound();
+        });
+        app.MapGet("/api/Modules/{module}/{version}/signature", async (string module, string version) =>
+        {
+            await FromUpstream(module, version);
+            return modules.Signature(module, version) is { } path ? Results.File(path, "application/json") : Results.NotFound();
+        });
+        app.MapGet("/api/Modules/{module}/{version}/download", async (string module, string version, string? architecture) =>
+        {
+            await FromUpstream(module, version);
+            return modules.Archive(module, version, architecture) is { } path ? Results.File(path, "application/gzip") : Results.NotFound();
+        });
 
         // The product mints for a user signed in at its Identity (Bearer); this stand-in has no
         // Identity, so one of its start tokens stands for that user's access token.

@@ -238,17 +238,12 @@ public sealed class ModuleTests(RegistryFixture registry) : IClassFixture<Regist
     }
 
     /// <summary>
-    /// init checks the upstream takes the token, then installs the `registry` module from it. The
-    /// stand-in holds none (that name isn't this test's to install on a shared host), so init
-    /// stops there, before it sets anything up; the service is the systemd tests' part.
+    /// An upstream without the `registry` module: init stops at its install, before it sets anything
+    /// up (the whole job is RegistryInitTests').
     /// </summary>
     [Fact]
-    public void RegistryInitInstallsTheRegistryModuleFromTheUpstream()
+    public void RegistryInitStopsBeforeSettingUpWhenTheUpstreamLacksTheRegistryModule()
     {
-        var (refused, _, refusal) = _cli.Run("registry", "init", "--upstream", registry.Url, "--upstream-token", "wrong");
-        Assert.Equal(1, refused);
-        Assert.Contains("refuses the token: HTTP 401", refusal);
-
         var (code, output, error) = _cli.Run("registry", "init", "--upstream", registry.Url, "--upstream-token", RegistryFixture.Token);
 
         Assert.Equal(1, code);
