@@ -277,11 +277,11 @@ public sealed class PebbleFixture : IDisposable
                 $"{program} is not installed: the certificate tests need Debian's certbot and pebble (.ci/run installs them).");
         }
 
-        _port = FreePort();
+        _port = HostSetup.FreePort();
         var (certPath, keyPath, caPath) = WriteTlsFiles();
         File.WriteAllText(Path.Combine(_folder, "pebble.json"), $$"""
-            {"pebble": {"listenAddress": "127.0.0.1:{{_port}}", "managementListenAddress": "127.0.0.1:{{FreePort()}}",
-              "certificate": "{{certPath}}", "privateKey": "{{keyPath}}", "httpPort": {{FreePort()}}, "tlsPort": {{FreePort()}},
+            {"pebble": {"listenAddress": "127.0.0.1:{{_port}}", "managementListenAddress": "127.0.0.1:{{HostSetup.FreePort()}}",
+              "certificate": "{{certPath}}", "privateKey": "{{keyPath}}", "httpPort": {{HostSetup.FreePort()}}, "tlsPort": {{HostSetup.FreePort()}},
               "ocspResponderURL": "", "externalAccountBindingRequired": false,
               "domainBlocklist": ["{{RefusedHost}}"], "certificateValidityPeriod": 3456000}
             }
@@ -307,7 +307,7 @@ public sealed class PebbleFixture : IDisposable
         File.WriteAllText(CliIni, (_savedCliIni ?? "") + $"""
 
             server = https://127.0.0.1:{_port}/dir
-            http-01-port = {FreePort()}
+            http-01-port = {HostSetup.FreePort()}
             no-random-sleep-on-renew = true
 
             """);
@@ -377,13 +377,6 @@ public sealed class PebbleFixture : IDisposable
         File.WriteAllText(paths.Item2, key.ExportPkcs8PrivateKeyPem());
         File.WriteAllText(paths.Item3, ca.ExportCertificatePem());
         return paths;
-    }
-
-    private static int FreePort()
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 
     private void WaitForPort(int port)

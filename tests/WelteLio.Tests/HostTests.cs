@@ -15,10 +15,10 @@ public class HostTests
         // The CLI as its users get it: packed as the weltelio.cli tool, served by a feed the
         // user's NuGet configuration names.
         var feed = Path.Combine(cli.Home, "feed");
-        var project = Path.Combine(RepositoryRoot(), "002_WelteLioCLI");
+        var project = Path.Combine(HostSetup.RepositoryRoot(), "002_WelteLioCLI");
         var configuration = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent!.Name;
-        var (packed, packOutput) = Run("dotnet", "pack", project, "--no-build", "-c", configuration, "-o", feed);
-        Assert.True(packed == 0, packOutput);
+        var (packed, packOutput, packError) = HostSetup.Run("dotnet", "pack", project, "--no-build", "-c", configuration, "-o", feed);
+        Assert.True(packed == 0, packOutput + packError);
         Directory.CreateDirectory(Path.Combine(cli.Home, ".nuget", "NuGet"));
         File.WriteAllText(Path.Combine(cli.Home, ".nuget", "NuGet", "NuGet.Config"),
             $"<configuration><packageSources><clear /><add key=\"local\" value=\"{feed}\" /></packageSources></configuration>");
@@ -65,24 +65,6 @@ public class HostTests
         Assert.Equal(2, code);
         Assert.Contains("downloading Docker's GPG key failed", error);
     }
-
-    internal static string RepositoryRoot()
-    {
-        var directory = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(directory.FullName, "WelteLio.sln"))) directory = directory.Parent!;
-        return directory.FullName;
-    }
-
-    private static (int ExitCode, string Output) Run(string program, params string[] args)
-    {
-        var start = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in args) start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var output = process.StandardOutput.ReadToEndAsync();
-        var error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        return (process.ExitCode, output.Result + error);
-    }
 }
 
 /// <summary>
@@ -95,8 +77,6 @@ public class HostTests
 public sealed class WardenReportTests : IDisposable
 {
     private const string Service = "warden-1";
-    private const string ModuleDirectory = "/var/lib/weltelio/modules/warden";
-    private const string Manifest = "/var/lib/weltelio/modules/manifest.json";
 
     private readonly Cli _cli = new();
     // Warden's storage (storage:path of its configuration), its socket and the report the stand-in serves.
@@ -107,17 +87,8 @@ public sealed class WardenReportTests : IDisposable
 
     public WardenReportTests()
     {
-        Directory.CreateDirectory(ModuleDirectory);
-        File.WriteAllText(Path.Combine(ModuleDirectory, "weltelio.module.json"),
-            """{"name":"warden","description":"the Warden stand-in","executable":"warden.sh"}""");
-        var executable = Path.Combine(ModuleDirectory, "warden.sh");
-        File.WriteAllText(executable,
+        HostSetup.InstallModule("warden", "the Warden stand-in", "warden.sh",
             $"#!/bin/sh\nexec dotnet {Path.Combine(AppContext.BaseDirectory, "warden-standin.dll")} \"$@\" --report={Report}\n");
-        File.SetUnixFileMode(executable, (UnixFileMode)0b111_101_101);
-        EditManifest(modules => modules.Add(new JsonObject
-        {
-            ["name"] = "warden", ["version"] = "1.0.0", ["installedAt"] = DateTime.UtcNow, ["sha256"] = null
-        }));
         File.WriteAllText(Config, $"storage:\n  path: {_storage}\n");
     }
 
@@ -128,8 +99,7 @@ public sealed class WardenReportTests : IDisposable
         File.Delete("/var/log/journal/weltelio-warden-1.service.log");
         foreach (var unit in new[] { "weltelio-warden-1.service", "weltelio-warden-1-executor.path" })
             File.Delete($"/run/systemd/{unit}.lock");
-        Directory.Delete(ModuleDirectory, true);
-        EditManifest(_ => { });
+        HostSetup.RemoveModule("warden");
         Directory.Delete(_storage, true);
         _cli.Dispose();
     }
@@ -195,19 +165,6 @@ public sealed class WardenReportTests : IDisposable
     {
         var (code, output, error) = _cli.Run("service", "create", Service, "--module", "warden", "--privileged", "--config", Config);
         Assert.True(code == 0, output + error);
-    }
-
-    /// <summary>Adds to or edits the modules in the shared manifest, leaving out any earlier `warden` entry.</summary>
-    private static void EditManifest(Action<JsonArray> edit)
-    {
-        var manifest = File.Exists(Manifest)
-            ? JsonNode.Parse(File.ReadAllText(Manifest))!.AsObject()
-            : new JsonObject { ["version"] = "1.0", ["modules"] = new JsonArray() };
-        var modules = manifest["modules"]!.AsArray();
-        foreach (var warden in modules.Where(m => (string?)m?["name"] == "warden").ToList()) modules.Remove(warden);
-        edit(modules);
-        manifest["updatedAt"] = DateTime.UtcNow;
-        File.WriteAllText(Manifest, manifest.ToJsonString());
     }
 }
 

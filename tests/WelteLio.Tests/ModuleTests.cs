@@ -1,9 +1,4 @@
-using System.Formats.Tar;
-using System.IO.Compression;
-using System.Net;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -48,17 +43,7 @@ public sealed class RegistryFixture : IAsyncLifetime
         File.WriteAllText(release, signed.ToJsonString());
 
         // TLS for 127.0.0.1; the CLI trusts it through SSL_CERT_FILE.
-        using var tlsKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-        var request = new CertificateRequest("CN=127.0.0.1", tlsKey, HashAlgorithmName.SHA256);
-        var names = new SubjectAlternativeNameBuilder();
-        names.AddIpAddress(IPAddress.Loopback);
-        request.CertificateExtensions.Add(names.Build());
-        using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(1));
-        File.WriteAllText(Certificate, certificate.ExportCertificatePem());
-        File.WriteAllText(Path.Combine(_folder, "tls.key"), tlsKey.ExportPkcs8PrivateKeyPem());
-
-        _app = Stubs.Registry.Program.Build(["--data", Data, "--urls", "https://127.0.0.1:0", "--token", Token,
-            "--cert", Certificate, "--key", Path.Combine(_folder, "tls.key")]);
+        _app = RegistrySetup.BuildHttps(_folder, Data, Token);
         await _app.StartAsync();
         Url = _app.Urls.Single();
     }
@@ -77,9 +62,7 @@ public sealed class RegistryFixture : IAsyncLifetime
     {
         var cli = new Cli();
         cli.Variables["SSL_CERT_FILE"] = Certificate;
-        Directory.CreateDirectory(Path.Combine(cli.Home, ".weltelio"));
-        File.WriteAllText(Path.Combine(cli.Home, ".weltelio", "cli.json"),
-            new JsonObject { ["trustedReleaseKeys"] = new JsonArray(_releaseKey.ExportSubjectPublicKeyInfoPem()) }.ToJsonString());
+        RegistrySetup.TrustReleaseKey(cli, _releaseKey);
         return cli;
     }
 
@@ -97,24 +80,10 @@ public sealed class RegistryFixture : IAsyncLifetime
     }
 
     /// <summary>A module whose executable the archive doesn't mark as one: the install does.</summary>
-    private static void WriteArchive(string path, string version)
-    {
-        using var file = File.Create(path);
-        using var gzip = new GZipStream(file, CompressionLevel.Fastest);
-        using var tar = new TarWriter(gzip);
-        foreach (var (name, text) in new[]
-                 {
-                     ("weltelio.module.json", """{"name":"demo","executable":"demo"}"""),
-                     ("demo", $"#!/bin/sh\necho demo {version}\n"),
-                 })
-        {
-            tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, name)
-            {
-                Mode = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.GroupRead | UnixFileMode.OtherRead,
-                DataStream = new MemoryStream(Encoding.UTF8.GetBytes(text)),
-            });
-        }
-    }
+    private static void WriteArchive(string path, string version) =>
+        RegistrySetup.WriteArchive(path, [],
+            ("weltelio.module.json", """{"name":"demo","executable":"demo"}"""),
+            ("demo", $"#!/bin/sh\necho demo {version}\n"));
 }
 
 /// <summary>The module and registry jobs, as root, against the stand-in Registry.</summary>

@@ -1,8 +1,4 @@
-using System.Formats.Tar;
-using System.IO.Compression;
 using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using WelteLio.CLI.Services;
 
@@ -34,16 +30,12 @@ public sealed class RegistryInitTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var data = Path.Combine(_folder, "data");
-        Directory.CreateDirectory(Path.Combine(data, "registry", "1.0.0"));
-        WriteModule(Path.Combine(data, "registry", "1.0.0", RidHelper.CurrentRid() + ".tar.gz"));
-        Stubs.Registry.ReleaseSigner.Sign(data, "registry", "1.0.0", _releaseKey.ExportPkcs8PrivateKeyPem());
+        RegistrySetup.AddPublishedModule(data, "registry", "Registry (stand-in)", "RegistryStandIn.dll", _releaseKey);
         _upstream = Stubs.Registry.Program.Build(["--data", data, "--urls", "http://127.0.0.1:0", "--token", Token]);
         await _upstream.StartAsync();
         _upstreamUrl = _upstream.Urls.Single();
 
-        Directory.CreateDirectory(Path.Combine(_cli.Home, ".weltelio"));
-        File.WriteAllText(Path.Combine(_cli.Home, ".weltelio", "cli.json"),
-            new JsonObject { ["trustedReleaseKeys"] = new JsonArray(_releaseKey.ExportSubjectPublicKeyInfoPem()) }.ToJsonString());
+        RegistrySetup.TrustReleaseKey(_cli, _releaseKey);
     }
 
     public async Task DisposeAsync()
@@ -81,29 +73,6 @@ public sealed class RegistryInitTests : IAsyncLifetime
         var (code, output, error) = _cli.Run(args);
         Assert.True(code == 0, $"weltelio {string.Join(' ', args)}: {output}{error}");
         return output;
-    }
-
-    /// <summary>The module archive: the published stand-in, a launcher that starts it with the unit's arguments, and its definition.</summary>
-    private static void WriteModule(string path)
-    {
-        var published = Path.Combine(AppContext.BaseDirectory, "registry-module");
-        using var file = File.Create(path);
-        using var gzip = new GZipStream(file, CompressionLevel.Fastest);
-        using var tar = new TarWriter(gzip);
-        foreach (var entry in Directory.GetFiles(published))
-            tar.WriteEntry(entry, Path.GetFileName(entry));
-        foreach (var (name, text) in new[]
-                 {
-                     ("weltelio.module.json", """{"name":"registry","description":"Registry (stand-in)","executable":"registry"}"""),
-                     ("registry", "#!/bin/sh\nexec dotnet \"$(dirname \"$0\")/RegistryStandIn.dll\" \"$@\"\n"),
-                 })
-        {
-            tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, name)
-            {
-                Mode = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.GroupRead | UnixFileMode.OtherRead,
-                DataStream = new MemoryStream(Encoding.UTF8.GetBytes(text)),
-            });
-        }
     }
 }
 

@@ -1,11 +1,7 @@
 using System.Diagnostics;
-using System.Formats.Tar;
-using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using WelteLio.CLI.Services;
@@ -32,26 +28,15 @@ public sealed class SentinelSetupFixture : IAsyncLifetime
     private bool _addedHostsLine;
 
     public string RegistryUrl { get; private set; } = "";
-    public int ValkeyPort { get; } = FreePort();
+    public int ValkeyPort { get; } = HostSetup.FreePort();
     private string Certificate => Path.Combine(_folder, "tls.crt");
 
     public async Task InitializeAsync()
     {
         var data = Path.Combine(_folder, "data");
-        Directory.CreateDirectory(Path.Combine(data, "sentinel", "1.0.0"));
-        WriteModule(Path.Combine(data, "sentinel", "1.0.0", RidHelper.CurrentRid() + ".tar.gz"));
-        Stubs.Registry.ReleaseSigner.Sign(data, "sentinel", "1.0.0", _releaseKey.ExportPkcs8PrivateKeyPem());
+        RegistrySetup.AddPublishedModule(data, "sentinel", "Sentinel (stand-in)", "Sentinel.Standin.dll", _releaseKey);
 
-        using var tlsKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-        var request = new CertificateRequest("CN=127.0.0.1", tlsKey, HashAlgorithmName.SHA256);
-        var names = new SubjectAlternativeNameBuilder();
-        names.AddIpAddress(IPAddress.Loopback);
-        request.CertificateExtensions.Add(names.Build());
-        using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(1));
-        File.WriteAllText(Certificate, certificate.ExportCertificatePem());
-        File.WriteAllText(Path.Combine(_folder, "tls.key"), tlsKey.ExportPkcs8PrivateKeyPem());
-        _registry = Stubs.Registry.Program.Build(["--data", data, "--urls", "https://127.0.0.1:0", "--token", Token,
-            "--cert", Certificate, "--key", Path.Combine(_folder, "tls.key")]);
+        _registry = RegistrySetup.BuildHttps(_folder, data, Token);
         await _registry.StartAsync();
         RegistryUrl = _registry.Urls.Single();
 
@@ -96,17 +81,8 @@ public sealed class SentinelSetupFixture : IAsyncLifetime
         cli.Variables["SSL_CERT_FILE"] = Certificate;
         cli.Variables["WELTELIO_REGISTRY_APIKEY"] = Token;
         cli.Variables["WELTELIO_CA_PASSPHRASE"] = "correct-horse-battery-staple";
-        Directory.CreateDirectory(Path.Combine(cli.Home, ".weltelio"));
-        File.WriteAllText(Path.Combine(cli.Home, ".weltelio", "cli.json"),
-            new JsonObject { ["trustedReleaseKeys"] = new JsonArray(_releaseKey.ExportSubjectPublicKeyInfoPem()) }.ToJsonString());
+        RegistrySetup.TrustReleaseKey(cli, _releaseKey);
         return cli;
-    }
-
-    public static int FreePort()
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 
     private static bool Answers(int port)
@@ -120,29 +96,6 @@ public sealed class SentinelSetupFixture : IAsyncLifetime
         catch (SocketException)
         {
             return false;
-        }
-    }
-
-    /// <summary>The module archive: the published stand-in, a launcher that starts it with the unit's arguments, and its definition.</summary>
-    private static void WriteModule(string path)
-    {
-        var published = Path.Combine(AppContext.BaseDirectory, "sentinel-module");
-        using var file = File.Create(path);
-        using var gzip = new GZipStream(file, CompressionLevel.Fastest);
-        using var tar = new TarWriter(gzip);
-        foreach (var entry in Directory.GetFiles(published))
-            tar.WriteEntry(entry, Path.GetFileName(entry));
-        foreach (var (name, text) in new[]
-                 {
-                     ("weltelio.module.json", """{"name":"sentinel","description":"Sentinel (stand-in)","executable":"sentinel"}"""),
-                     ("sentinel", "#!/bin/sh\nexec dotnet \"$(dirname \"$0\")/Sentinel.Standin.dll\" \"$@\"\n"),
-                 })
-        {
-            tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, name)
-            {
-                Mode = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.GroupRead | UnixFileMode.OtherRead,
-                DataStream = new MemoryStream(Encoding.UTF8.GetBytes(text)),
-            });
         }
     }
 }
@@ -161,7 +114,7 @@ public sealed class SentinelSetupTests(SentinelSetupFixture setup) : IClassFixtu
     private const string Unit = "/etc/systemd/system/weltelio-sentinel.service";
 
     private readonly Cli _cli = setup.NewCli();
-    private readonly int _port = SentinelSetupFixture.FreePort();
+    private readonly int _port = HostSetup.FreePort();
 
     public void Dispose()
     {
@@ -223,7 +176,7 @@ public sealed class SentinelSetupTests(SentinelSetupFixture setup) : IClassFixtu
     public void InitWithNoValkeyListeningFailsAndInstallsNothing()
     {
         Ok("config", "set", "--registry-url", setup.RegistryUrl);
-        var port = SentinelSetupFixture.FreePort();
+        var port = HostSetup.FreePort();
 
         var (code, _, error) = _cli.Run("sentinel", "init", "--host", "sentinel.internal", "--bind", $"127.0.0.1:{_port}",
             "--valkey-endpoint", $"127.0.0.1:{port}");

@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using System.Net;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
@@ -46,7 +44,7 @@ public sealed class SentinelFixture : IAsyncLifetime
         var bundle = IntermediateBundle.Read(Path.Combine(Folder, "intermediate-bundle.json"));
         File.WriteAllText(Path.Combine(ca, "root.crt"), bundle.RootCertificatePem);
         File.WriteAllText(Path.Combine(ca, "intermediate.crt"), bundle.IntermediateCertificatePem);
-        var port = FreePort();
+        var port = HostSetup.FreePort();
         var bootstrap = Convert.ToHexStringLower(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
         var config = Path.Combine(Folder, "sentinel.yaml");
         File.WriteAllText(config, $"""
@@ -146,13 +144,6 @@ public sealed class SentinelFixture : IAsyncLifetime
     public SentinelClient Client(string token) => new(
         Microsoft.Extensions.Options.Options.Create(new SentinelClientOptions { Url = Url, Token = token }),
         new PinnedClients(() => Fingerprint));
-
-    private static int FreePort()
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
-    }
 
     private sealed class PinnedClients(Func<string> fingerprint) : IHttpClientFactory
     {

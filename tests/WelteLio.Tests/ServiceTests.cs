@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Runtime.Versioning;
-using System.Text.Json.Nodes;
 
 namespace WelteLio.Tests;
 
@@ -15,7 +13,6 @@ public sealed class ServiceTests : IDisposable
 {
     private const string Name = "hello-1";
     private const string ModuleDirectory = "/var/lib/weltelio/modules/hello";
-    private const string Manifest = "/var/lib/weltelio/modules/manifest.json";
     private const string Config = "/etc/weltelio/hello-1.yaml";
     private const string Unit = "/etc/systemd/system/weltelio-hello-1.service";
     private const string DropIn = "/etc/systemd/system/weltelio-hello-1.service.d/10-sandbox.conf";
@@ -25,16 +22,8 @@ public sealed class ServiceTests : IDisposable
 
     public ServiceTests()
     {
-        Directory.CreateDirectory(ModuleDirectory);
-        File.WriteAllText(Path.Combine(ModuleDirectory, "weltelio.module.json"),
-            """{"name":"hello","description":"says hello and runs until stopped","executable":"hello.sh"}""");
-        var executable = Path.Combine(ModuleDirectory, "hello.sh");
-        File.WriteAllText(executable, "#!/bin/sh\necho \"hello from $(id -un): $*\"\nwhile :; do sleep 1; done\n");
-        File.SetUnixFileMode(executable, (UnixFileMode)0b111_101_101);
-        EditManifest(modules => modules.Add(new JsonObject
-        {
-            ["name"] = "hello", ["version"] = "1.0.0", ["installedAt"] = DateTime.UtcNow, ["sha256"] = null
-        }));
+        HostSetup.InstallModule("hello", "says hello and runs until stopped", "hello.sh",
+            "#!/bin/sh\necho \"hello from $(id -un): $*\"\nwhile :; do sleep 1; done\n");
     }
 
     public void Dispose()
@@ -45,8 +34,7 @@ public sealed class ServiceTests : IDisposable
         if (Directory.Exists(Path.GetDirectoryName(DropIn))) Directory.Delete(Path.GetDirectoryName(DropIn)!, true);
         File.Delete(Config);
         if (Directory.Exists(Data)) Directory.Delete(Data, true);
-        Directory.Delete(ModuleDirectory, true);
-        EditManifest(_ => { });
+        HostSetup.RemoveModule("hello");
         _cli.Dispose();
     }
 
@@ -209,29 +197,7 @@ public sealed class ServiceTests : IDisposable
             .Select(pid => int.Parse(pid!))
             .ToList();
 
-    /// <summary>Adds to or edits the modules in the shared manifest, leaving out any earlier `hello` entry.</summary>
-    private static void EditManifest(Action<JsonArray> edit)
-    {
-        var manifest = File.Exists(Manifest)
-            ? JsonNode.Parse(File.ReadAllText(Manifest))!.AsObject()
-            : new JsonObject { ["version"] = "1.0", ["modules"] = new JsonArray() };
-        var modules = manifest["modules"]!.AsArray();
-        foreach (var hello in modules.Where(m => (string?)m?["name"] == "hello").ToList()) modules.Remove(hello);
-        edit(modules);
-        manifest["updatedAt"] = DateTime.UtcNow;
-        File.WriteAllText(Manifest, manifest.ToJsonString());
-    }
-
-    private static string Run(string program, params string[] args)
-    {
-        var start = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in args) start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var output = process.StandardOutput.ReadToEnd();
-        process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        return output.Trim();
-    }
+    private static string Run(string program, params string[] args) => HostSetup.Run(program, args).Output.Trim();
 }
 
 /// <summary>

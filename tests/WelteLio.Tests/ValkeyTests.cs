@@ -18,8 +18,6 @@ namespace WelteLio.Tests;
 public sealed class ValkeyTests : IDisposable
 {
     private const string Name = "valkey";
-    private const string ModuleDirectory = "/var/lib/weltelio/modules/valkey";
-    private const string Manifest = "/var/lib/weltelio/modules/manifest.json";
     private const string Config = "/etc/weltelio/valkey.yaml";
     private const string Unit = "/etc/systemd/system/weltelio-valkey.service";
     private const string AdminPassword = "admin-password-of-the-test";
@@ -32,16 +30,7 @@ public sealed class ValkeyTests : IDisposable
 
     public ValkeyTests()
     {
-        Directory.CreateDirectory(ModuleDirectory);
-        File.WriteAllText(Path.Combine(ModuleDirectory, "weltelio.module.json"),
-            """{"name":"valkey","description":"the shared Valkey","executable":"valkey.sh"}""");
-        var executable = Path.Combine(ModuleDirectory, "valkey.sh");
-        File.WriteAllText(executable, "#!/bin/sh\nwhile :; do sleep 1; done\n");
-        File.SetUnixFileMode(executable, (UnixFileMode)0b111_101_101);
-        EditManifest(modules => modules.Add(new JsonObject
-        {
-            ["name"] = Name, ["version"] = "1.0.0", ["installedAt"] = DateTime.UtcNow, ["sha256"] = null
-        }));
+        HostSetup.InstallModule(Name, "the shared Valkey", "valkey.sh", "#!/bin/sh\nwhile :; do sleep 1; done\n");
         File.WriteAllText(Config,
             $"storage:\n  path: {_storage}\nvalkey:\n  listen: 10.0.0.5:6390\n  maxMemory: 64mb\n  clients:\n    Memory: memory\n    MAL: mal\n");
         var (code, output, error) = _cli.Run("service", "create", Name, "--module", Name);
@@ -99,8 +88,7 @@ public sealed class ValkeyTests : IDisposable
         File.Delete(Unit);
         if (Directory.Exists(Unit + ".d")) Directory.Delete(Unit + ".d", true);
         File.Delete(Config);
-        Directory.Delete(ModuleDirectory, true);
-        EditManifest(_ => { });
+        HostSetup.RemoveModule(Name);
         Directory.Delete(_storage, true);
         _cli.Dispose();
     }
@@ -169,27 +157,9 @@ public sealed class ValkeyTests : IDisposable
     private string Redis(string user, string password, params string[] command) =>
         Run("redis-cli", ["-s", ValkeyServer.SocketPath(_storage), "--user", user, "--pass", password, "--no-auth-warning", .. command]);
 
-    /// <summary>Adds to or edits the modules in the shared manifest, leaving out any earlier `valkey` entry.</summary>
-    private static void EditManifest(Action<JsonArray> edit)
-    {
-        var manifest = File.Exists(Manifest)
-            ? JsonNode.Parse(File.ReadAllText(Manifest))!.AsObject()
-            : new JsonObject { ["version"] = "1.0", ["modules"] = new JsonArray() };
-        var modules = manifest["modules"]!.AsArray();
-        foreach (var valkey in modules.Where(m => (string?)m?["name"] == Name).ToList()) modules.Remove(valkey);
-        edit(modules);
-        manifest["updatedAt"] = DateTime.UtcNow;
-        File.WriteAllText(Manifest, manifest.ToJsonString());
-    }
-
     private static string Run(string program, params string[] args)
     {
-        var start = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in args) start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var output = process.StandardOutput.ReadToEnd();
-        var error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
+        var (_, output, error) = HostSetup.Run(program, args);
         return (output + error).Trim();
     }
 }
