@@ -142,14 +142,18 @@ public static partial class ServiceUserHome
     }
 
     /// <summary>The account's `/etc/passwd` line; null when there is none (or no passwd file).</summary>
+    internal static string? PasswdLine() =>
+        // The colon keeps an account such as `weltelio2` from matching.
+        File.Exists(PasswdFile)
+            ? File.ReadLines(PasswdFile).FirstOrDefault(l => l.StartsWith(User + ":", StringComparison.Ordinal))
+            : null;
+
+    /// <summary><see cref="PasswdLine"/>, a passwd that can't be read reported and taken as no line.</summary>
     private static string? ReadPasswdLine(Action<string> warn)
     {
         try
         {
-            // The colon keeps an account such as `weltelio2` from matching.
-            return File.Exists(PasswdFile)
-                ? File.ReadLines(PasswdFile).FirstOrDefault(l => l.StartsWith(User + ":", StringComparison.Ordinal))
-                : null;
+            return PasswdLine();
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {

@@ -153,10 +153,7 @@ public static partial class StorageLayout
         try
         {
             // Without the account, or with a line that isn't one, nothing lives in the root as a home.
-            var line = File.Exists("/etc/passwd")
-                ? File.ReadLines("/etc/passwd")
-                    .FirstOrDefault(l => l.StartsWith(WelteLio.Shared.Hosts.ServiceUserHome.User + ":", StringComparison.Ordinal))
-                : null;
+            var line = WelteLio.Shared.Hosts.ServiceUserHome.PasswdLine();
             return line is not null
                    && WelteLio.Shared.Hosts.ServiceUserHome.ParsePasswd(line).Home is { } home
                    && Path.TrimEndingDirectorySeparator(home) == WelteLio.Shared.Hosts.ServiceUserHome.OldHome;

@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.DependencyInjection;
 using WelteLio.CLI.Exceptions;
+using WelteLio.CLI.Extensions;
 using WelteLio.CLI.Options;
 using WelteLio.CLI.Services;
 
@@ -106,7 +107,7 @@ public abstract class BaseCommand : Command
             Argument<TValue> argument => ParseResult.GetValue(argument),
             { } symbol => ParseResult.GetValue<TValue>(symbol.Name),
             // Not on this command: the name lookup reports the symbol as missing.
-            null => ParseResult.GetValue<TValue>(Activator.CreateInstance<TSymbol>().Name),
+            null => ParseResult.GetValue<TValue, TSymbol>(),
         };
     }
 
@@ -117,7 +118,7 @@ public abstract class BaseCommand : Command
             Option<TValue> option => ParseResult.GetRequiredValue(option),
             Argument<TValue> argument => ParseResult.GetRequiredValue(argument),
             { } symbol => ParseResult.GetRequiredValue<TValue>(symbol.Name),
-            null => ParseResult.GetRequiredValue<TValue>(Activator.CreateInstance<TSymbol>().Name),
+            null => ParseResult.GetRequiredValue<TValue, TSymbol>(),
         };
     }
 
