@@ -243,6 +243,20 @@ public class MaintenanceTests(MaintenanceRoot root) : IClassFixture<MaintenanceR
     }
 
     [Fact]
+    public void AKeyringEditedByHandIsNotSignedAnew()
+    {
+        using var admin = root.WithAlice();
+        Tamper(admin, "keyring.json", "quorum", 1);
+        var edited = File.ReadAllText(admin.PathOf("keyring.json"));
+
+        var quorum = admin.Run("maintenance", "keyring", "quorum", "2");
+
+        Assert.Equal(1, quorum.ExitCode);
+        Assert.Contains("keyring.json is not signed by the maintenance root it names", quorum.Error);
+        Assert.Equal(edited, File.ReadAllText(admin.PathOf("keyring.json")));
+    }
+
+    [Fact]
     public void AKeyOutsideTheKeyringIsNotCounted()
     {
         using var admin = root.WithAlice();

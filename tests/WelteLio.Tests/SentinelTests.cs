@@ -439,5 +439,13 @@ public class SentinelTests(SentinelFixture sentinel) : IClassFixture<SentinelFix
         var drafts = cli.Run("maintenance", "draft", "list");
         Assert.Equal(1, drafts.ExitCode);
         Assert.Contains("Sentinel didn't list the drafts: 401:", drafts.Error);
+
+        // The lists end in the refusal, not in an empty list.
+        foreach (var list in new[] { new[] { "sentinel", "token", "list" }, ["sentinel", "services"], ["sentinel", "hosts"] })
+        {
+            var (code, _, error) = cli.Run(list);
+            Assert.NotEqual(0, code);
+            Assert.Contains("401", error);
+        }
     }
 }

@@ -84,6 +84,15 @@ public sealed class ServiceTests : IDisposable
     }
 
     [Fact]
+    public void ShowOfAStoppedServiceGivesItsStatus()
+    {
+        Create();
+
+        Assert.Contains("Active: inactive (dead)", _cli.Run("service", "show", Name).Output);
+        Assert.Contains("Unit weltelio-hello-2.service could not be found.", _cli.Run("service", "show", "hello-2").Error);
+    }
+
+    [Fact]
     public void LogsRunsJournalctlForTheUnit()
     {
         Create();

@@ -15,8 +15,8 @@ namespace WelteLio.CLI.Services;
 /// </summary>
 public class CertificateService : ICertificateService
 {
-    private const string DefaultStoreRoot = "/etc/weltelio/certs";
-    private const string DefaultLetsEncryptRoot = "/etc/letsencrypt";
+    private const string StoreRoot = "/etc/weltelio/certs";
+    private const string LetsEncryptRoot = "/etc/letsencrypt";
     private const int RenewalDays = 45;
 
     /// <summary>
@@ -31,22 +31,6 @@ public class CertificateService : ICertificateService
 
     // Only such a path goes into the crontab line unquoted.
     private static readonly Regex PlainPathPattern = new(@"^[A-Za-z0-9/._-]+$", RegexOptions.CultureInvariant);
-
-    private readonly string _storeRoot;
-    private readonly string _letsEncryptRoot;
-
-    public CertificateService() : this(DefaultStoreRoot, DefaultLetsEncryptRoot)
-    {
-    }
-
-    /// <summary>
-    /// For tests: other roots for the store and for certbot's configuration directory.
-    /// </summary>
-    internal CertificateService(string storeRoot, string letsEncryptRoot)
-    {
-        _storeRoot = storeRoot;
-        _letsEncryptRoot = letsEncryptRoot;
-    }
 
     public async Task<Models.Certificate> CreateCertificateAsync(string hostname, bool useRsa = false)
     {
@@ -63,10 +47,6 @@ public class CertificateService : ICertificateService
     public async Task<Models.Certificate> CreateSelfSignedCertificateAsync(string hostname, int validYears = 5)
     {
         hostname = ValidateHostname(hostname);
-        if (validYears < 1)
-        {
-            throw new UserErrorException($"A self-signed certificate must be valid for at least one year, not {validYears}.");
-        }
 
         using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
 
@@ -93,13 +73,13 @@ public class CertificateService : ICertificateService
 
     public async Task<IReadOnlyList<Models.Certificate>> GetCertificatesAsync()
     {
-        if (!Directory.Exists(_storeRoot))
+        if (!Directory.Exists(StoreRoot))
         {
             return [];
         }
 
         var certificates = new List<Models.Certificate>();
-        foreach (var directory in Directory.EnumerateDirectories(_storeRoot))
+        foreach (var directory in Directory.EnumerateDirectories(StoreRoot))
         {
             // Only <dir>/<dir>.crt counts; other directories in the store are skipped.
             var hostname = Path.GetFileName(directory);
@@ -118,7 +98,7 @@ public class CertificateService : ICertificateService
         var hostDirectory = HostDirectory(hostname);
         if (!Directory.Exists(hostDirectory))
         {
-            throw new UserErrorException($"No certificate for '{hostname}' in {_storeRoot}.");
+            throw new UserErrorException($"No certificate for '{hostname}' in {StoreRoot}.");
         }
 
         Directory.Delete(hostDirectory, recursive: true);
@@ -133,11 +113,11 @@ public class CertificateService : ICertificateService
         ProcessResult result;
         try
         {
-            result = await ProcessRunner.RunAsync("certbot", $"delete --cert-name {hostname} --non-interactive{ConfigDirArgument()}");
+            result = await ProcessRunner.RunAsync("certbot", $"delete --cert-name {hostname} --non-interactive");
         }
         catch (Win32Exception)
         {
-            LogMessage.AsWarning($"certbot could not be run, so its lineage for '{hostname}' in {_letsEncryptRoot} was left in place.");
+            LogMessage.AsWarning($"certbot could not be run, so its lineage for '{hostname}' in {LetsEncryptRoot} was left in place.");
             return;
         }
 
@@ -152,7 +132,7 @@ public class CertificateService : ICertificateService
         hostname = ValidateHostname(hostname);
         if (!Directory.Exists(HostDirectory(hostname)))
         {
-            throw new UserErrorException($"No certificate for '{hostname}' in {_storeRoot}.");
+            throw new UserErrorException($"No certificate for '{hostname}' in {StoreRoot}.");
         }
 
         if (!await ShouldRenewCertificateAsync(CertPath(hostname), RenewalDays))
@@ -272,7 +252,7 @@ public class CertificateService : ICertificateService
         ProcessResult result;
         try
         {
-            result = await ProcessRunner.RunAsync("certbot", arguments + ConfigDirArgument());
+            result = await ProcessRunner.RunAsync("certbot", arguments);
         }
         catch (Win32Exception)
         {
@@ -287,18 +267,11 @@ public class CertificateService : ICertificateService
     }
 
     /// <summary>
-    /// certbot is pointed at another configuration directory only when the root was overridden, so
-    /// the default commands carry no --config-dir.
-    /// </summary>
-    private string ConfigDirArgument() =>
-        _letsEncryptRoot == DefaultLetsEncryptRoot ? "" : $" --config-dir \"{_letsEncryptRoot}\"";
-
-    /// <summary>
     /// Copies certbot's fullchain.pem and privkey.pem for the host into the store.
     /// </summary>
     private async Task<Models.Certificate> CopyFromLineageAsync(string hostname)
     {
-        var liveDirectory = Path.Combine(_letsEncryptRoot, "live", hostname);
+        var liveDirectory = Path.Combine(LetsEncryptRoot, "live", hostname);
         var fullchain = Path.Combine(liveDirectory, "fullchain.pem");
         var privkey = Path.Combine(liveDirectory, "privkey.pem");
 
@@ -383,11 +356,11 @@ public class CertificateService : ICertificateService
     private static string ErrorText(ProcessResult result) =>
         string.IsNullOrWhiteSpace(result.StandardError) ? result.StandardOutput.Trim() : result.StandardError.Trim();
 
-    private string HostDirectory(string hostname) => Path.Combine(_storeRoot, hostname);
+    private static string HostDirectory(string hostname) => Path.Combine(StoreRoot, hostname);
 
-    private string CertPath(string hostname) => Path.Combine(_storeRoot, hostname, $"{hostname}.crt");
+    private static string CertPath(string hostname) => Path.Combine(StoreRoot, hostname, $"{hostname}.crt");
 
-    private string KeyPath(string hostname) => Path.Combine(_storeRoot, hostname, $"{hostname}.key");
+    private static string KeyPath(string hostname) => Path.Combine(StoreRoot, hostname, $"{hostname}.key");
 
-    private string RenewalConfPath(string hostname) => Path.Combine(_letsEncryptRoot, "renewal", $"{hostname}.conf");
+    private static string RenewalConfPath(string hostname) => Path.Combine(LetsEncryptRoot, "renewal", $"{hostname}.conf");
 }

@@ -29,7 +29,12 @@ public class MaintenanceKeyringCommand : BaseCommand
 	{
 		// The keyring's signature is checked on reading, so an edited file is refused before
 		// anything changes.
-		var keyring = MaintenanceFiles.ReadSigned(keyringPath, "keyring").Read<MaintenanceKeyring>();
+		var signed = MaintenanceFiles.ReadSigned(keyringPath, "keyring");
+		var keyring = signed.Read<MaintenanceKeyring>();
+		if (!signed.IsSignedBy(keyring.RootPublicKeyPem))
+		{
+			throw new UserErrorException($"{keyringPath} is not signed by the maintenance root it names: edited by hand? Nothing changed.");
+		}
 		var (bundle, root) = MaintenanceFiles.RootKey(bundlePath);
 		using (root)
 		{

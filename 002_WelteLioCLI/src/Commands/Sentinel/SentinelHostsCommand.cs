@@ -19,7 +19,7 @@ public class SentinelHostsCommand : ResourceGetCommand<HostReport>
     protected override async Task<IReadOnlyList<HostReport>> GetResourcesAsync()
     {
         ISentinelClient sentinel = GetRequiredService<ISentinelClient>();
-        IReadOnlyList<HostReport> reports = await sentinel.GetHostReportsAsync();
+        IReadOnlyList<HostReport> reports = await sentinel.GetHostReportsAsync(default, true);
         // Sorted by host name so the table reads in a stable order, whatever order Sentinel
         // returns the reports in.
         return reports.OrderBy(r => r.Host).ToList();

@@ -18,7 +18,7 @@ public class SentinelServicesCommand : ResourceGetCommand<ServiceInfo>
     {
         ISentinelClient sentinel = GetRequiredService<ISentinelClient>();
         string? type = GetValue<string, ServiceTypeOption>();
-        return await sentinel.GetServicesAsync(type);
+        return await sentinel.GetServicesAsync(type, default, true);
     }
 
     protected override void DisplayResource(ServiceInfo resource) { }

@@ -50,9 +50,9 @@ public class ShowServiceCommand : BaseCommand
             string output = await process.StandardOutput.ReadToEndAsync();
             string error = await process.StandardError.ReadToEndAsync();
 
-            // systemctl status also exits non-zero for a unit that exists but is stopped, so such
-            // a unit is reported through the error branch with stderr only.
-            if (process.ExitCode == 0)
+            // systemctl status exits 3 for a unit that exists but is stopped, with its status on
+            // stdout; a unit that doesn't exist leaves stdout empty and its message on stderr.
+            if (process.ExitCode == 0 || process.ExitCode == 3 && !string.IsNullOrWhiteSpace(output))
             {
                 LogMessage.AsInfo(output);
             }

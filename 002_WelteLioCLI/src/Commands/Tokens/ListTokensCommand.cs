@@ -32,13 +32,13 @@ public class ListTokensCommand : ResourceGetCommand<AccessToken>
 
         if (!string.IsNullOrWhiteSpace(serviceFilter))
         {
-            return await sentinel.GetTokensForServiceAsync(serviceFilter);
+            return await sentinel.GetTokensForServiceAsync(serviceFilter, default, true);
         }
 
         // When both are given, the service filter wins.
         return !string.IsNullOrWhiteSpace(roleFilter)
-            ? await sentinel.GetTokensByRoleAsync(roleFilter)
-            : await sentinel.GetTokensAsync();
+            ? await sentinel.GetTokensByRoleAsync(roleFilter, default, true)
+            : await sentinel.GetTokensAsync(default, true);
     }
 
     protected override void DisplayResource(AccessToken resource)
