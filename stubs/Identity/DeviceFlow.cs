@@ -36,6 +36,21 @@ public sealed class DeviceFlow(IdentitySettings settings)
     private readonly Dictionary<string, RefreshGrant> _refreshTokens = new();
     private readonly RsaSecurityKey _signingKey = new(RSA.Create(2048)) { KeyId = Guid.NewGuid().ToString("N") };
 
+    /// <summary>The public half of the signing key, as a JSON Web Key (RFC 7517).</summary>
+    public Dictionary<string, string> PublicKey()
+    {
+        var key = _signingKey.Rsa.ExportParameters(false);
+        return new()
+        {
+            ["kty"] = "RSA",
+            ["use"] = "sig",
+            ["alg"] = SecurityAlgorithms.RsaSha256,
+            ["kid"] = _signingKey.KeyId,
+            ["n"] = Base64UrlEncoder.Encode(key.Modulus),
+            ["e"] = Base64UrlEncoder.Encode(key.Exponent),
+        };
+    }
+
     public (string DeviceCode, string UserCode) Start(string clientId, string scope)
     {
         var grant = new DeviceGrant
@@ -133,6 +148,8 @@ public sealed class DeviceFlow(IdentitySettings settings)
 
         var accessToken = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
         {
+            // RFC 9068: an access token says so in its header.
+            TokenType = "at+jwt",
             Issuer = issuer,
             Audience = clientId,
             IssuedAt = now,

@@ -1,9 +1,12 @@
 // Stand-in for the product's Identity server, so the CLI's sign-in (login, whoami, logout) runs here:
 // the OAuth device flow (RFC 8628) behind a discovery document, a page at /device where the person
 // at the browser approves or denies the user code, and a token endpoint for the device-code and
-// refresh-token grants. Any client id is accepted; everything is kept in memory.
+// refresh-token grants, and the key its access tokens are signed with (jwks_uri), for the servers
+// that check them. Any client id is accepted; everything is kept in memory.
 //   dotnet run --project stubs/Identity -- --urls http://127.0.0.1:57400 [--token-lifetime 3600]
 //     [--code-lifetime 600] [--interval 5]   (seconds)
+//   over https (servers fetch the discovery document over https only): --urls https://127.0.0.1:57400
+//     --Kestrel:Certificates:Default:Path tls.crt --Kestrel:Certificates:Default:KeyPath tls.key
 using System.Net;
 
 namespace WelteLio.Stubs.Identity;
@@ -41,11 +44,14 @@ public static class IdentityStub
                 ["issuer"] = issuer,
                 ["device_authorization_endpoint"] = issuer + "/connect/deviceauthorization",
                 ["token_endpoint"] = issuer + "/connect/token",
+                ["jwks_uri"] = issuer + "/.well-known/jwks",
                 ["grant_types_supported"] = new[] { DeviceCodeGrant, "refresh_token" },
                 ["scopes_supported"] = new[] { "openid", "profile", "email", "offline_access" },
                 ["token_endpoint_auth_methods_supported"] = new[] { "none" },
             });
         });
+
+        app.MapGet("/.well-known/jwks", (DeviceFlow flow) => Results.Json(new { keys = new[] { flow.PublicKey() } }));
 
         app.MapPost("/connect/deviceauthorization", async (HttpRequest request, DeviceFlow flow) =>
         {

@@ -1,13 +1,16 @@
 // Stand-in for the product's Registry server, with only what the CLI calls (RegistryService,
 // SetupSteps, RegistryInitCommand): it serves the modules of a data folder (ModuleFolder), takes
-// the X-Api-Token it was started with or a pull token it minted, and mints pull tokens.
+// the X-Api-Token it was started with, a pull token it minted or (with --identity-url) the access
+// token of a user signed in at that Identity, and mints pull tokens.
 //   serve: --data <folder> --urls <url> --token <token> [--token ...] [--cert <pem> --key <pem>]
+//          [--identity-url <url>]
 //   as the `registry` module: --config <registry.yaml> (RegistryYaml: the file `registry init` writes)
 //   sign:  sign --data <folder> --module <name> --version <version> --key <private key pem>
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using WelteLio.Shared.Models.Registry;
+using WelteLio.Shared.Services.Identity;
 
 namespace WelteLio.Stubs.Registry;
 
@@ -43,7 +46,10 @@ public static class Program
         var modules = new ModuleFolder(Required(options, "--data"));
         if (!options["--token"].Any(t => t.Length > 0))
             throw new ArgumentException("--token is required (one or more).");
-        var tokens = new AccessTokens(options["--token"].Where(t => t.Length > 0));
+        var identity = options["--identity-url"].LastOrDefault() is { Length: > 0 } identityUrl
+            ? new IdentityJwtValidator(identityUrl, new HttpClient())
+            : null;
+        var tokens = new AccessTokens(options["--token"].Where(t => t.Length > 0), identity);
 
         var builder = NewBuilder();
         builder.WebHost.UseUrls(Required(options, "--urls"));
@@ -78,7 +84,7 @@ public static class Program
         {
             var path = context.Request.Path;
             if (path.StartsWithSegments("/api") && !path.StartsWithSegments("/api/tokens/pull")
-                && !tokens.Reads(context.Request.Headers["X-Api-Token"].ToString()))
+                && !await tokens.ReadsAsync(context.Request.Headers["X-Api-Token"].ToString()))
             {
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 return;
@@ -115,15 +121,15 @@ public static class Program
             return modules.Archive(module, version, architecture) is { } path ? Results.File(path, "application/gzip") : Results.NotFound();
         });
 
-        // The product mints for a user signed in at its Identity (Bearer); this stand-in has no
-        // Identity, so one of its start tokens stands for that user's access token.
-        app.MapPost("/api/tokens/pull", (HttpRequest request, PullTokenRequest pull) =>
+        // The product mints for a user signed in at its Identity (Bearer); without --identity-url
+        // this stand-in has no Identity, so one of its start tokens stands for that user's access token.
+        app.MapPost("/api/tokens/pull", async (HttpRequest request, PullTokenRequest pull) =>
         {
             var authorization = request.Headers.Authorization.ToString();
             var caller = authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
                 ? authorization[7..].Trim()
                 : request.Headers["X-Api-Token"].ToString();
-            if (!tokens.Mints(caller))
+            if (!await tokens.MintsAsync(caller))
                 return Results.Unauthorized();
             if (string.IsNullOrWhiteSpace(pull.Customer) || pull.ExpiresInDays is <= 0)
                 return Results.BadRequest("A pull token needs a customer, and a positive expiresInDays if any.");
@@ -145,18 +151,20 @@ public static class Program
         options[name].LastOrDefault() ?? throw new ArgumentException($"{name} is required.");
 }
 
-/// <summary>The tokens the stand-in takes: those it was started with, and the pull tokens it minted
-/// (kept in memory, until they expire or the stand-in stops).</summary>
-public sealed class AccessTokens(IEnumerable<string> started)
+/// <summary>The tokens the stand-in takes: those it was started with, or else a signed-in user's that
+/// <paramref name="identity"/> validates, and the pull tokens it minted (kept in memory, until they
+/// expire or the stand-in stops).</summary>
+public sealed class AccessTokens(IEnumerable<string> started, IIdentityJwtValidator? identity = null)
 {
     private readonly HashSet<string> _started = started.ToHashSet(StringComparer.Ordinal);
     private readonly ConcurrentDictionary<string, DateTime?> _minted = new();
 
-    public bool Mints(string token) => _started.Contains(token);
+    public async Task<bool> MintsAsync(string token) =>
+        _started.Contains(token) || (identity is not null && await identity.ValidateAsync(token) is not null);
 
-    public bool Reads(string token) =>
-        _started.Contains(token)
-        || (_minted.TryGetValue(token, out var expiresAt) && (expiresAt is null || expiresAt > DateTime.UtcNow));
+    public async Task<bool> ReadsAsync(string token) =>
+        (_minted.TryGetValue(token, out var expiresAt) && (expiresAt is null || expiresAt > DateTime.UtcNow))
+        || await MintsAsync(token);
 
     public PullTokenResponse Mint(int? expiresInDays)
     {

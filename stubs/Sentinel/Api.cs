@@ -1,6 +1,7 @@
 // Stand-in Sentinel: the HTTP endpoints the CLI calls, answered from what the stand-in holds.
 // Every call but /health and /ca.crt carries X-Api-Token: the bootstrap token of the configuration, the
-// root bundle's break-glass token, or a live token the stand-in issued (401 otherwise).
+// root bundle's break-glass token, a live token the stand-in issued, or the access token of a user
+// signed in at the Identity it was started with (401 otherwise); a user with role admin is an administrator.
 using System.Security.Cryptography;
 using System.Text.Json;
 using WelteLio.Shared.Certificates;
@@ -8,10 +9,11 @@ using WelteLio.Shared.Hosts.Hardening;
 using WelteLio.Shared.Maintenance;
 using WelteLio.Shared.Models.Hosts;
 using WelteLio.Shared.Models.Sentinel;
+using WelteLio.Shared.Services.Identity;
 
 namespace WelteLio.Stubs.Sentinel;
 
-/// <summary>Who called: an administrator (the configuration's tokens or a user:admin token), or a token's holder.</summary>
+/// <summary>Who called: an administrator (the configuration's tokens, a user:admin token or a signed-in admin), or a token's holder.</summary>
 public sealed record Caller(bool IsAdmin, IssuedToken? Token, string Name);
 
 public static class Api
@@ -25,7 +27,7 @@ public static class Api
     private static readonly TimeSpan ServiceTokenLifetime = TimeSpan.FromHours(1);
     private static readonly TimeSpan UserTokenLifetime = TimeSpan.FromDays(30);
 
-    public static void Map(WebApplication app, StandinSettings settings, SentinelState state)
+    public static void Map(WebApplication app, StandinSettings settings, SentinelState state, IIdentityJwtValidator? identity = null)
     {
         app.Use(async (context, next) =>
         {
@@ -35,7 +37,7 @@ public static class Api
                 return;
             }
 
-            var caller = Identify(context.Request.Headers[TokenHeader].ToString(), settings, state);
+            var caller = await IdentifyAsync(context.Request.Headers[TokenHeader].ToString(), settings, state, identity);
             if (caller is null)
             {
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
@@ -65,7 +67,7 @@ public static class Api
 
     private static Caller CallerOf(HttpContext context) => (Caller)context.Items[nameof(Caller)]!;
 
-    private static Caller? Identify(string token, StandinSettings settings, SentinelState state)
+    private static async Task<Caller?> IdentifyAsync(string token, StandinSettings settings, SentinelState state, IIdentityJwtValidator? identity)
     {
         if (string.IsNullOrWhiteSpace(token)) return null;
         token = token.Trim();
@@ -76,7 +78,13 @@ public static class Api
             return new Caller(true, null, "the break-glass token");
 
         var issued = state.Read(s => s.Tokens.FirstOrDefault(t => t.IsLive && Same(t.Value, token)));
-        return issued is null ? null : new Caller(issued.IsAdmin, issued, $"{issued.Role} token {issued.Preview}");
+        if (issued is not null)
+            return new Caller(issued.IsAdmin, issued, $"{issued.Role} token {issued.Preview}");
+
+        // The validator takes no token that is no JWT.
+        if (identity is null || await identity.ValidateAsync(token) is not { } user)
+            return null;
+        return new Caller(VerifiedUser.PermissionsOf(user).Contains("admin"), null, $"signed-in user {user.FindFirst("sub")?.Value}");
     }
 
     private static bool Same(string a, string b) =>

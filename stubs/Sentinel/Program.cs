@@ -2,7 +2,7 @@
 // CLI calls (tokens, services, host reports, maintenance documents and drafts) with a certificate
 // it issues itself from Sentinel's intermediate CA, and keeps what it is sent in a file under its
 // storage path. Started as `Sentinel.Standin --config <sentinel.yaml>` (the file `sentinel activate`
-// writes).
+// writes), with `--identity-url <url>` to take the access tokens of users signed in at that Identity.
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Server.Kestrel.Https;
 using WelteLio.Shared;
 using WelteLio.Shared.Certificates;
 using WelteLio.Shared.Configuration;
+using WelteLio.Shared.Services.Identity;
 
 namespace WelteLio.Stubs.Sentinel;
 
@@ -57,7 +58,8 @@ public static class SentinelStandin
 
         var state = new SentinelState(Path.Combine(settings.StoragePath, "sentinel", "standin-state.json"));
         var app = builder.Build();
-        Api.Map(app, settings, state);
+        var identity = string.IsNullOrWhiteSpace(settings.IdentityUrl) ? null : new IdentityJwtValidator(settings.IdentityUrl, new HttpClient());
+        Api.Map(app, settings, state, identity);
         return app;
     }
 }
@@ -74,7 +76,11 @@ public sealed class StandinSettings
         StaticToken = configuration.GetValue<string>("auth:staticToken");
         BreakGlassTokenHash = configuration.GetValue<string>("auth:breakGlassTokenHash");
         StoragePath = configuration.Get<GlobalConfiguration>().StoragePath;
+        IdentityUrl = configuration.GetValue<string>("identity-url");
     }
+
+    /// <summary>The Identity whose signed-in users are taken (<c>--identity-url</c>), if any.</summary>
+    public string? IdentityUrl { get; }
 
     /// <summary>Sentinel's names, the first the one the CLI uses.</summary>
     public IReadOnlyList<string> Hosts { get; }

@@ -130,7 +130,7 @@ public class IdentityTests
 
     private static string SessionFile(Cli cli, string name) => Path.Combine(cli.Home, ".weltelio", name);
 
-    private static async Task SignInAsync(Cli cli, IdentityStandIn identity)
+    internal static async Task SignInAsync(Cli cli, IdentityStandIn identity)
     {
         using var login = cli.Start("login");
         await identity.DecideAsync(await ReadUserCodeAsync(login), "approve");
@@ -179,11 +179,17 @@ public class IdentityTests
         }
     }
 
-    /// <summary>The Identity stand-in (<c>stubs/Identity</c>) on a free port of 127.0.0.1, polled once a second.</summary>
-    private sealed class IdentityStandIn : IAsyncDisposable
+    /// <summary>
+    /// The Identity stand-in (<c>stubs/Identity</c>) on a free port of 127.0.0.1, polled once a second; over https
+    /// with the certificate and key of <see cref="RegistrySetup.WriteTls"/> when they are given.
+    /// </summary>
+    internal sealed class IdentityStandIn : IAsyncDisposable
     {
         private readonly WebApplication _app;
-        private readonly HttpClient _http = new();
+        private readonly HttpClient _http = new(new HttpClientHandler
+        {
+            ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator,
+        });
 
         private IdentityStandIn(WebApplication app)
         {
@@ -193,9 +199,12 @@ public class IdentityTests
 
         public string Url { get; }
 
-        public static async Task<IdentityStandIn> StartAsync(int tokenLifetimeSeconds = 3600)
+        public static async Task<IdentityStandIn> StartAsync(int tokenLifetimeSeconds = 3600, (string Certificate, string Key)? tls = null)
         {
-            var app = IdentityStub.Build(["--urls", "http://127.0.0.1:0", "--interval", "1",
+            string[] https = tls is { } files
+                ? ["--urls", "https://127.0.0.1:0", "--Kestrel:Certificates:Default:Path", files.Certificate, "--Kestrel:Certificates:Default:KeyPath", files.Key]
+                : ["--urls", "http://127.0.0.1:0"];
+            var app = IdentityStub.Build([.. https, "--interval", "1",
                 "--token-lifetime", tokenLifetimeSeconds.ToString(), "--Logging:LogLevel:Default", "Warning"]);
             await app.StartAsync();
             return new IdentityStandIn(app);

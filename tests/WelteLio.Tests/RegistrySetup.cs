@@ -19,6 +19,14 @@ internal static class RegistrySetup
     /// </summary>
     public static WebApplication BuildHttps(string folder, string data, string token)
     {
+        var (certificate, key) = WriteTls(folder);
+        return Stubs.Registry.Program.Build(["--data", data, "--urls", "https://127.0.0.1:0", "--token", token,
+            "--cert", certificate, "--key", key]);
+    }
+
+    /// <summary>A self-signed certificate for 127.0.0.1 and its key: tls.crt and tls.key in <paramref name="folder"/>.</summary>
+    public static (string Certificate, string Key) WriteTls(string folder)
+    {
         using var tlsKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         var request = new CertificateRequest("CN=127.0.0.1", tlsKey, HashAlgorithmName.SHA256);
         var names = new SubjectAlternativeNameBuilder();
@@ -27,8 +35,7 @@ internal static class RegistrySetup
         using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(1));
         File.WriteAllText(Path.Combine(folder, "tls.crt"), certificate.ExportCertificatePem());
         File.WriteAllText(Path.Combine(folder, "tls.key"), tlsKey.ExportPkcs8PrivateKeyPem());
-        return Stubs.Registry.Program.Build(["--data", data, "--urls", "https://127.0.0.1:0", "--token", token,
-            "--cert", Path.Combine(folder, "tls.crt"), "--key", Path.Combine(folder, "tls.key")]);
+        return (Path.Combine(folder, "tls.crt"), Path.Combine(folder, "tls.key"));
     }
 
     /// <summary>

@@ -416,6 +416,81 @@ public class SentinelTests(SentinelFixture sentinel) : IClassFixture<SentinelFix
     }
 
     [Fact]
+    public async Task ASignedInAdministratorIsTakenByTheRegistryAndSentinel()
+    {
+        // Identity over https, and a Registry with one module and a second Sentinel on the fixture's CA that take its users.
+        var folder = Directory.CreateTempSubdirectory("weltelio-signed-in-").FullName;
+        var tls = RegistrySetup.WriteTls(folder);
+        await using var identity = await IdentityTests.IdentityStandIn.StartAsync(tls: tls);
+        var data = Directory.CreateDirectory(Path.Combine(folder, "registry")).FullName;
+        using var releaseKey = System.Security.Cryptography.ECDsa.Create(System.Security.Cryptography.ECCurve.NamedCurves.nistP256);
+        RegistrySetup.AddPublishedModule(data, "sentinel", "Sentinel", "Sentinel.Standin.dll", releaseKey);
+        var (registryPort, sentinelPort) = (HostSetup.FreePort(), HostSetup.FreePort());
+        CopyDirectory(Path.Combine(sentinel.Folder, "storage", "certs", "ca"), Path.Combine(folder, "storage", "certs", "ca"));
+        File.WriteAllText(Path.Combine(folder, "sentinel.yaml"),
+            $"host: 127.0.0.1\nhttp:\n  endpoint: 127.0.0.1:{sentinelPort}\nstorage:\n  path: {folder}/storage\n");
+        using var registry = new StandIn(tls.Certificate, registryPort, "registry-module/RegistryStandIn.dll", "--data", data,
+            "--urls", $"https://127.0.0.1:{registryPort}", "--token", "a-token-the-user-lacks", "--cert", tls.Certificate, "--key", tls.Key,
+            "--identity-url", identity.Url);
+        using var second = new StandIn(tls.Certificate, sentinelPort, "sentinel-module/Sentinel.Standin.dll",
+            "--config", Path.Combine(folder, "sentinel.yaml"), "--identity-url", identity.Url);
+        using var cli = new Cli();
+        cli.Variables["SSL_CERT_FILE"] = tls.Certificate;
+        cli.Run("config", "set", "--identity-url", identity.Url, "--registry-url", $"https://127.0.0.1:{registryPort}",
+            "--sentinel-url", $"https://127.0.0.1:{sentinelPort}", "--sentinel-ca-fingerprint", sentinel.Fingerprint);
+        await IdentityTests.SignInAsync(cli, identity);
+
+        var modules = cli.Run("module", "list", "--available");
+        var created = cli.Run("sentinel", "token", "create", "user:operator");
+        var tokens = cli.Run("sentinel", "token", "list");
+
+        Assert.True(modules.ExitCode == 0, modules.Error);
+        Assert.Matches(@"\| sentinel +\| 1\.0\.0 ", modules.Output);
+        Assert.True(created.ExitCode == 0, created.Error);
+        Assert.Contains($"{Preview(TokenIn(created.Output))}... (role: user:operator", tokens.Output);
+        Directory.Delete(folder, true);
+    }
+
+    private static void CopyDirectory(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+    }
+
+    /// <summary>A stand-in program published beside the tests, run until disposed; started once it takes connections on its port.</summary>
+    private sealed class StandIn : IDisposable
+    {
+        private readonly Process _process;
+
+        public StandIn(string trusted, int port, string program, params string[] args)
+        {
+            var start = new ProcessStartInfo("dotnet") { Environment = { ["SSL_CERT_FILE"] = trusted } };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, program));
+            foreach (var arg in args) start.ArgumentList.Add(arg);
+            _process = Process.Start(start)!;
+            for (var waited = 0; ; waited += 100)
+            {
+                try
+                {
+                    using var client = new System.Net.Sockets.TcpClient("127.0.0.1", port);
+                    return;
+                }
+                catch (System.Net.Sockets.SocketException) when (waited < 30_000 && !_process.HasExited)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            _process.Kill(true);
+            _process.WaitForExit();
+            _process.Dispose();
+        }
+    }
+
+    [Fact]
     public void AWrongRootFingerprintIsRefusedByThePinning()
     {
         var wrong = new string(sentinel.Fingerprint.Select(c => c == '0' ? '1' : '0').ToArray());
