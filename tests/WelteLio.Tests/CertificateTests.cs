@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -298,7 +297,7 @@ public sealed class PebbleFixture : IDisposable
         _pebble.ErrorDataReceived += (_, _) => { };
         _pebble.BeginOutputReadLine();
         _pebble.BeginErrorReadLine();
-        WaitForPort(_port);
+        HostSetup.WaitForPort(_pebble!, "pebble", _port);
 
         _scratchBefore = Scratch();
         _savedCliIni = File.Exists(CliIni) ? File.ReadAllText(CliIni) : null;
@@ -379,22 +378,4 @@ public sealed class PebbleFixture : IDisposable
         return paths;
     }
 
-    private void WaitForPort(int port)
-    {
-        for (var i = 0; i < 100; i++)
-        {
-            Assert.False(_pebble!.HasExited, "pebble exited at start");
-            try
-            {
-                using var client = new TcpClient();
-                client.Connect(IPAddress.Loopback, port);
-                return;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(100);
-            }
-        }
-        Assert.Fail($"pebble did not listen on 127.0.0.1:{port}");
-    }
 }

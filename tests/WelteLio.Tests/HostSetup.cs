@@ -58,6 +58,26 @@ internal static class HostSetup
         return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 
+    /// <summary>Waits until <paramref name="process"/> (<paramref name="name"/>) takes connections on 127.0.0.1:<paramref name="port"/>, for <paramref name="seconds"/> at most.</summary>
+    public static void WaitForPort(Process process, string name, int port, int seconds = 10)
+    {
+        for (var waited = 0; waited < seconds * 1000; waited += 100)
+        {
+            Assert.False(process.HasExited, $"{name} exited at start");
+            try
+            {
+                using var client = new TcpClient();
+                client.Connect(IPAddress.Loopback, port);
+                return;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        Assert.Fail($"{name} did not listen on 127.0.0.1:{port}");
+    }
+
     public static string RepositoryRoot()
     {
         var directory = new DirectoryInfo(AppContext.BaseDirectory);

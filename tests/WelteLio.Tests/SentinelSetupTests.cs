@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -44,11 +42,7 @@ public sealed class SentinelSetupFixture : IAsyncLifetime
         foreach (var arg in new[] { "--port", ValkeyPort.ToString(), "--bind", "127.0.0.1", "--save", "", "--daemonize", "no", "--logfile", "/dev/null" })
             valkey.ArgumentList.Add(arg);
         _valkey = Process.Start(valkey)!;
-        for (var tries = 0; !Answers(ValkeyPort); tries++)
-        {
-            Assert.True(tries < 100, "redis-server did not start");
-            await Task.Delay(100);
-        }
+        HostSetup.WaitForPort(_valkey, "redis-server", ValkeyPort);
 
         if (!File.ReadAllLines("/etc/hosts").Contains(HostsLine))
         {
@@ -83,20 +77,6 @@ public sealed class SentinelSetupFixture : IAsyncLifetime
         cli.Variables["WELTELIO_CA_PASSPHRASE"] = "correct-horse-battery-staple";
         RegistrySetup.TrustReleaseKey(cli, _releaseKey);
         return cli;
-    }
-
-    private static bool Answers(int port)
-    {
-        try
-        {
-            using var client = new TcpClient();
-            client.Connect(IPAddress.Loopback, port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
     }
 }
 

@@ -468,18 +468,7 @@ public class SentinelTests(SentinelFixture sentinel) : IClassFixture<SentinelFix
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, program));
             foreach (var arg in args) start.ArgumentList.Add(arg);
             _process = Process.Start(start)!;
-            for (var waited = 0; ; waited += 100)
-            {
-                try
-                {
-                    using var client = new System.Net.Sockets.TcpClient("127.0.0.1", port);
-                    return;
-                }
-                catch (System.Net.Sockets.SocketException) when (waited < 30_000 && !_process.HasExited)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            HostSetup.WaitForPort(_process, program, port, seconds: 30);
         }
 
         public void Dispose()
