@@ -95,7 +95,7 @@ public class McpClient : GrpcServiceClientBase<McpServiceGrpc.McpServiceGrpcClie
         {
             Token = token ?? string.Empty,
             ToolName = toolName,
-            UserToken = userToken,
+            UserToken = userToken ?? string.Empty,
             ArgumentsJson = argumentsJson
         };
 
