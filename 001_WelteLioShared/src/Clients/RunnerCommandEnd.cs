@@ -43,10 +43,9 @@ public sealed class RunnerCommandEnd
         // The verdict the Runner classified the command with. IsError alone cannot carry it: an
         // allowed command that failed to run is an error too, and only the verdict tells them apart.
         Refused = chunk.IsError;
-        // Parsing is case-sensitive, so a classification string that does not match a
-        // CommandVerdict member exactly, or an empty one from an older Runner, falls through to
-        // the text check below.
-        if (Enum.TryParse(chunk.Classification, ignoreCase: false, out CommandVerdict verdict))
+        // The wire name or the exact CommandVerdict member name is accepted; anything else, or an
+        // empty one from an older Runner, falls through to the text check below.
+        if (TryParseVerdict(chunk.Classification, out CommandVerdict verdict))
         {
             Classification = NameOf(verdict);
             if (verdict == CommandVerdict.Blocked)
@@ -84,4 +83,18 @@ public sealed class RunnerCommandEnd
         CommandVerdict.Blocked => "blocked",
         _ => "unknown",
     };
+
+    /// <summary>Reads a verdict from its wire name, or from its exact member name.</summary>
+    private static bool TryParseVerdict(string? value, out CommandVerdict verdict)
+    {
+        foreach (CommandVerdict candidate in Enum.GetValues(typeof(CommandVerdict)))
+        {
+            if (string.Equals(NameOf(candidate), value, StringComparison.Ordinal))
+            {
+                verdict = candidate;
+                return true;
+            }
+        }
+        return Enum.TryParse(value, ignoreCase: false, out verdict);
+    }
 }
