@@ -319,7 +319,7 @@ public sealed class TalaryonConfiguration : IDisposable, ITaskConfiguration
             // initializer default, with no error.
             if (_cachedValues.TryGetValue(normalizedKey, out string? rawValue))
             {
-                if (TryConvertValue(rawValue, property.PropertyType, out object? convertedValue))
+                if (TryConvertValue(rawValue, property.PropertyType, _commandLineValues.ContainsKey(normalizedKey), out object? convertedValue))
                 {
                     property.SetValue(instance, convertedValue);
                 }
@@ -349,7 +349,7 @@ public sealed class TalaryonConfiguration : IDisposable, ITaskConfiguration
 
         if (_cachedValues.TryGetValue(normalizedKey, out string? rawValue))
         {
-            if (TryConvertValue(rawValue, typeof(T), out object? convertedValue))
+            if (TryConvertValue(rawValue, typeof(T), _commandLineValues.ContainsKey(normalizedKey), out object? convertedValue))
             {
                 return (T?)convertedValue;
             }
@@ -368,9 +368,8 @@ public sealed class TalaryonConfiguration : IDisposable, ITaskConfiguration
     public T GetRequiredValue<T>(string name)
     {
         var value = GetValue<T>(name);
-        // For value types the missing-key result is default(T), never null, so for example an int
-        // returns 0 instead of throwing.
-        if (value == null || (value is string str && string.IsNullOrEmpty(str)))
+        // A missing key throws for every T, including value types whose default is not null.
+        if (!_cachedValues.ContainsKey(NormalizeKey(name)) || value == null || (value is string str && string.IsNullOrEmpty(str)))
         {
             throw new ConfigurationException($"Required configuration value '{name}' was not found.");
         }
@@ -378,13 +377,20 @@ public sealed class TalaryonConfiguration : IDisposable, ITaskConfiguration
         return value;
     }
 
-    private bool TryConvertValue(string value, Type targetType, out object? result)
+    private bool TryConvertValue(string value, Type targetType, bool fromCommandLine, out object? result)
     {
         result = null;
 
         if (targetType == typeof(string))
         {
             result = value;
+            return true;
+        }
+
+        // A bare command-line flag is stored as an empty string and reads as true.
+        if (fromCommandLine && value.Length == 0 && (Nullable.GetUnderlyingType(targetType) ?? targetType) == typeof(bool))
+        {
+            result = true;
             return true;
         }
 
