@@ -256,9 +256,9 @@ namespace WelteLio.Shared.Extensions
             var validatedSentinelEndpoint = sentinelEndpoint;
 
             // Add REST API components
-            restApiOptions ??= new RestApiHostingOptions {IsTokenAuthenticationEnabled = false };
+            restApiOptions ??= new RestApiHostingOptions {IsTokenAuthenticationEnabled = true };
             // When the caller passes no options, the defaults used here have token authentication
-            // turned off.
+            // turned on.
             builder.Services.AddRestApiComponents(restApiOptions);
 
             // Add Sentinel services
