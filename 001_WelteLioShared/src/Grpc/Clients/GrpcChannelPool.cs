@@ -63,13 +63,16 @@ public class GrpcChannelPool : IDisposable
 
         MaybeCleanup();
 
-        return _channels.GetOrAdd(address, addr =>
+        lock (_cleanupLock)
         {
-            _logger?.LogDebug("Creating new channel for address: {Address}", addr);
-            
-            var channel = GrpcClientBase.CreateGrpcChannel(addr, _defaultOptions);
-            return new ChannelPoolEntry(channel, initialRefCount: 0);
-        }).IncrementAndGetChannel();
+            return _channels.GetOrAdd(address, addr =>
+            {
+                _logger?.LogDebug("Creating new channel for address: {Address}", addr);
+                
+                var channel = GrpcClientBase.CreateGrpcChannel(addr, _defaultOptions);
+                return new ChannelPoolEntry(channel, initialRefCount: 0);
+            }).IncrementAndGetChannel();
+        }
     }
 
     /// <summary>
@@ -91,13 +94,16 @@ public class GrpcChannelPool : IDisposable
         
         MaybeCleanup();
 
-        return _channels.GetOrAdd(cacheKey, _ =>
+        lock (_cleanupLock)
         {
-            _logger?.LogDebug("Creating new channel for address {Address} with custom options", address);
-            
-            var channel = GrpcClientBase.CreateGrpcChannel(address, options);
-            return new ChannelPoolEntry(channel, initialRefCount: 0);
-        }).IncrementAndGetChannel();
+            return _channels.GetOrAdd(cacheKey, _ =>
+            {
+                _logger?.LogDebug("Creating new channel for address {Address} with custom options", address);
+                
+                var channel = GrpcClientBase.CreateGrpcChannel(address, options);
+                return new ChannelPoolEntry(channel, initialRefCount: 0);
+            }).IncrementAndGetChannel();
+        }
     }
 
     /// <summary>
