@@ -130,12 +130,26 @@ public abstract class GrpcClientBase : IServiceClient, IDisposable
                 if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
                     return true;
 
-                // Allow the certificate if its chain contains the configured CA
+                // Only chain errors may be overridden; name mismatches and other errors are rejected
+                if (sslPolicyErrors != System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
+                    return false;
+
+                // Allow the certificate if it chains validly to the configured CA
                 if (certificate != null && chain != null)
                 {
-                    for (int i = 0; i < chain.ChainElements.Count; i++)
+                    using var caChain = new System.Security.Cryptography.X509Certificates.X509Chain();
+                    caChain.ChainPolicy.TrustMode = System.Security.Cryptography.X509Certificates.X509ChainTrustMode.CustomRootTrust;
+                    caChain.ChainPolicy.CustomTrustStore.Add(caCert);
+                    caChain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.NoCheck;
+                    // The intermediates the server sent are in the chain built for the handshake.
+                    foreach (var element in chain.ChainElements)
+                        caChain.ChainPolicy.ExtraStore.Add(element.Certificate);
+                    if (!caChain.Build(certificate))
+                        return false;
+
+                    for (int i = 0; i < caChain.ChainElements.Count; i++)
                     {
-                        if (chain.ChainElements[i].Certificate.Thumbprint.Equals(caThumbprint, StringComparison.OrdinalIgnoreCase))
+                        if (caChain.ChainElements[i].Certificate.Thumbprint.Equals(caThumbprint, StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
                         }
