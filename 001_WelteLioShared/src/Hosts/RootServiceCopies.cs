@@ -133,9 +133,10 @@ public static class RootServiceCopies
         try
         {
             using var document = JsonDocument.Parse(File.ReadAllText(manifest));
-            // A missing, non-string or empty "executable" gives null, like an unreadable manifest.
+            // A missing, non-string, empty or rooted "executable" gives null, like an unreadable
+            // manifest: the program is always a path inside the copy.
             return document.RootElement.TryGetProperty("executable", out var element) &&
-                   element.GetString() is { Length: > 0 } executable
+                   element.GetString() is { Length: > 0 } executable && !Path.IsPathRooted(executable)
                 ? executable
                 : null;
         }
