@@ -151,7 +151,7 @@ public static class SystemdSandbox
         // This matches an indented `path:` under a top-level `storage:` line, with quotes and a
         // trailing comment dropped. `storage:\n  path: "/srv/data" # x` gives `/srv/data`.
         var match = Regex.Match(configYaml,
-            @"^storage:\s*\r?\n(?:[ \t]+.*\r?\n)*?[ \t]+path:[ \t]*[""']?([^""'\r\n#]+?)[""']?[ \t]*(?:#.*)?$",
+            @"^storage:\s*\r?\n(?:[ \t]+.*\r?\n)*?[ \t]+path:[ \t]*[""']?([^""'\r\n#]+?)[""']?[ \t]*(?:#.*)?\r?$",
             RegexOptions.Multiline);
         return match.Success ? match.Groups[1].Value.Trim() : null;
     }
