@@ -13,7 +13,8 @@ using WelteLio.Shared.Configuration;
 
 /// <summary>
 /// Fixed-window request rate limiting for HTTP. Partitions by authenticated user when there
-/// is one, otherwise by caller network address. gRPC and health-check requests bypass the
+/// is one, otherwise by caller network address. gRPC requests on the configured gRPC ports and
+/// health-check requests bypass the
 /// limiter, as do requests outside the configured path prefixes and, when so configured,
 /// loopback callers.
 /// </summary>
@@ -75,7 +76,7 @@ public static class HttpRateLimiting
         var grpcRequest = request.ContentType?.StartsWith(
             "application/grpc",
             StringComparison.OrdinalIgnoreCase) ?? false;
-        if (grpcPorts.Contains(context.Connection.LocalPort) || grpcRequest)
+        if (grpcPorts.Contains(context.Connection.LocalPort) && grpcRequest)
         {
             return null;
         }
