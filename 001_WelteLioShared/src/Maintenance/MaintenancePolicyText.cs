@@ -1,3 +1,4 @@
+using System.Globalization;
 using YamlDotNet.Core;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
@@ -77,6 +78,7 @@ public static class MaintenancePolicyText
             ["waitMinutes"] = policy.WaitMinutes,
             ["groups"] = policy.Groups.Select(g => new Dictionary<string, object?> { ["name"] = g.Name, ["hosts"] = g.Hosts.ToList() }).ToList(),
             ["updates"] = updates,
+            ["expiresAt"] = policy.ExpiresAt.ToString("O", CultureInfo.InvariantCulture),
         };
 
         if (policy.Hardening is { } hardening)
