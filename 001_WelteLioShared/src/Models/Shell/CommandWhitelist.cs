@@ -25,8 +25,15 @@ namespace WelteLio.Shared.Models.Shell
             if (string.IsNullOrWhiteSpace(command))
                 return false;
 
-            var firstWord = command.Trim().Split(' ')[0];
-            return AllowedCommands.Contains(firstWord);
+            return IsAllowedParts(command.Trim().Split(' '));
+        }
+
+        private static bool IsAllowedParts(string[] parts)
+        {
+            var i = 0;
+            while (i < parts.Length && string.Equals(parts[i], "sudo", StringComparison.OrdinalIgnoreCase))
+                i++;
+            return i < parts.Length && AllowedCommands.Contains(parts[i]);
         }
 
         public static IReadOnlyList<string> GetWhitelist()
@@ -43,8 +50,7 @@ namespace WelteLio.Shared.Models.Shell
             if (parts.Length == 0)
                 return false;
 
-            var firstWord = parts[0];
-            return AllowedCommands.Contains(firstWord);
+            return IsAllowedParts(parts);
         }
     }
 }
