@@ -47,9 +47,9 @@ public sealed class ApiExceptionFilter : ExceptionFilterAttribute
     /// <param name="context">The exception context containing information about the thrown exception.</param>
     public override void OnException(ExceptionContext context)
     {
-        // Exceptions that are not RestApiError become a 500 that carries the original exception's
-        // message.
-        var error = context.Exception as RestApiError ?? new InternalServerError(context.Exception);
+        // Exceptions that are not RestApiError become a 500 with the default message; the
+        // original exception is only logged.
+        var error = context.Exception as RestApiError ?? new InternalServerError();
         
         // Include request ID in logging for correlation
         var requestId = context.HttpContext.TraceIdentifier;
