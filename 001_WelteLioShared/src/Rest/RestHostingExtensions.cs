@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.RateLimiting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.ResponseCompression;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Net.Http.Headers;
@@ -94,6 +95,11 @@ public static class RestHostingExtensions
         return app.Use(async (context, next) =>
         {
             // Limit request size to prevent DoS attacks
+            var sizeFeature = context.Features.Get<IHttpMaxRequestBodySizeFeature>();
+            if (sizeFeature is { IsReadOnly: false })
+            {
+                sizeFeature.MaxRequestBodySize = maxRequestBodySize;
+            }
             if (context.Request.ContentLength > maxRequestBodySize)
             {
                 // Only the status code is set. Returning without calling next() ends the request
