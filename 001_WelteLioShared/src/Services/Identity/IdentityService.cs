@@ -25,10 +25,10 @@ public class IdentityService : IIdentityService
         _options = options.Value;
         _logger = logger;
         _httpClient = httpClientFactory.CreateClient("identity");
-        // Url has no trailing slash here, so relative paths like "api/token/validate" replace its
-        // last segment. A null or empty Url gives an empty Uri, which HttpClient rejects as a base
-        // address.
-        _httpClient.BaseAddress = new Uri(_options.Url?.TrimEnd('/') ?? string.Empty);
+        // Url ends with a single trailing slash here, so relative paths like "api/token/validate"
+        // are appended to any base path. A null or empty Url gives an empty Uri, which HttpClient
+        // rejects as a base address.
+        _httpClient.BaseAddress = new Uri(string.IsNullOrEmpty(_options.Url) ? string.Empty : _options.Url.TrimEnd('/') + "/");
         _httpClient.Timeout = TimeSpan.FromSeconds(_options.RequestTimeoutSeconds);
         // Every request from this client carries the configured key; a null Token sends an empty
         // header value.
