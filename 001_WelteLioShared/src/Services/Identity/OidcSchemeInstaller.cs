@@ -114,10 +114,16 @@ namespace WelteLio.Shared.Services.Identity {
             };
 
             // Secure-only correlation and nonce cookies are set only for an https public URL. Over
-            // plain http the browser would drop them and sign-in would fail.
+            // plain http the browser would drop them and sign-in would fail, so they follow the request
+            // and use Lax, which still reaches the query-mode callback.
             if (isHttps) {
                 options.CorrelationCookie.SecurePolicy = CookieSecurePolicy.Always;
                 options.NonceCookie.SecurePolicy = CookieSecurePolicy.Always;
+            } else {
+                options.CorrelationCookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
+                options.CorrelationCookie.SameSite = SameSiteMode.Lax;
+                options.NonceCookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
+                options.NonceCookie.SameSite = SameSiteMode.Lax;
             }
 
             return options;
