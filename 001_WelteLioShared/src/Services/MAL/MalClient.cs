@@ -74,7 +74,9 @@ public class MalClient : IMalClient, IDisposable
             // Configure channel options
             var channelOptions = new GrpcChannelOptions
             {
-                Credentials = ChannelCredentials.Insecure
+                Credentials = _options.Endpoint.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
+                    ? ChannelCredentials.SecureSsl
+                    : ChannelCredentials.Insecure
             };
 
             // ForAddress throws on an address it cannot parse. The rethrow below makes the
