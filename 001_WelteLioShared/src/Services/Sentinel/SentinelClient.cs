@@ -43,7 +43,7 @@ public class SentinelClient : ISentinelClient
 
         // Configure HttpClient
         _httpClient = httpClientFactory.CreateClient("sentinel");
-        _httpClient.BaseAddress = new Uri(_options.Url.TrimEnd('/'));
+        _httpClient.BaseAddress = new Uri(_options.Url.TrimEnd('/') + "/");
         // IHttpClientFactory hands out a new HttpClient on each CreateClient, so these settings
         // touch only this instance. They must be set before the first request is sent, because
         // HttpClient rejects later changes. Timeout covers the whole exchange, and expiry shows up
