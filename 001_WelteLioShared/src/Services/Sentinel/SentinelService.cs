@@ -36,7 +36,7 @@ public class SentinelService : ISentinelService
         // address, timeout and default headers. Those settings apply to every call made through
         // this service.
         _httpClient = httpClientFactory.CreateClient("sentinel");
-        _httpClient.BaseAddress = new Uri(_options.Url.TrimEnd('/'));
+        _httpClient.BaseAddress = new Uri(_options.Url.TrimEnd('/') + "/");
         // RequestTimeoutSeconds is converted directly. For example, 30 gives a 30-second limit per
         // request. When the limit is hit, the call fails inside the try blocks and returns the
         // method's empty result.
