@@ -134,9 +134,9 @@ public class ChatHistoryService : IChatHistoryService
             // Trim the list if it's too long
             if (length > MaxHistoryLength)
             {
-                // Indexes 0 through MaxHistoryLength - 1 are kept, so the list holds at most 1000
-                // entries. With 1001 entries, the one at index 1000 is removed.
-                await _valkeyService.ListTrimAsync(key, 0, MaxHistoryLength - 1);
+                // The last MaxHistoryLength entries are kept, so the list holds at most 1000
+                // entries. With 1001 entries, the oldest one at index 0 is removed.
+                await _valkeyService.ListTrimAsync(key, -MaxHistoryLength, -1);
                 _logger?.LogDebug("Trimmed chat history to {MaxLength} messages", MaxHistoryLength);
             }
             
@@ -183,7 +183,7 @@ public class ChatHistoryService : IChatHistoryService
             var currentLength = await _valkeyService.ListLengthAsync(key);
             if (currentLength > MaxHistoryLength)
             {
-                await _valkeyService.ListTrimAsync(key, 0, MaxHistoryLength - 1);
+                await _valkeyService.ListTrimAsync(key, -MaxHistoryLength, -1);
                 _logger?.LogDebug("Trimmed chat history to {MaxLength} messages after batch save", MaxHistoryLength);
             }
             
