@@ -35,13 +35,15 @@ public class UpdateCliCommand : BaseCommand
         process.StartInfo = startInfo;
         WelteLio.CLI.Services.ProcessRunner.Trace(startInfo);
 
-        // Both streams are redirected, so a large output that fills a pipe buffer before exit can
-        // stall the wait, because they are read only afterwards.
+        // Both streams are redirected, so they are read while the process runs to keep a large
+        // output from filling a pipe buffer and stalling the wait.
         process.Start();
+        var outputTask = process.StandardOutput.ReadToEndAsync();
+        var errorTask = process.StandardError.ReadToEndAsync();
         await process.WaitForExitAsync();
 
-        var output = await process.StandardOutput.ReadToEndAsync();
-        var error = await process.StandardError.ReadToEndAsync();
+        var output = await outputTask;
+        var error = await errorTask;
 
         if (process.ExitCode == 0)
         {
