@@ -1,5 +1,6 @@
 using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Options;
+using WelteLio.Shared;
 
 namespace WelteLio.CLI.Commands.Login;
 
@@ -26,7 +27,7 @@ public class LoginRegistryCommand : BaseCommand
 
         // Overwrites any earlier token; if this write succeeds and the URL write throws, the new
         // token sits beside the old URL.
-        await File.WriteAllTextAsync(tokenFile, token);
+        OwnerOnlyFile.WriteAllText(tokenFile, token);
         await File.WriteAllTextAsync(urlFile, url);
 
         LogMessage.AsSuccess("Registry token stored successfully");
