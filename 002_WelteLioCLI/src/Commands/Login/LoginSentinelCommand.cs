@@ -1,5 +1,6 @@
 using Bellemex.Toolbox.Logging;
 using WelteLio.CLI.Options;
+using WelteLio.Shared;
 
 namespace WelteLio.CLI.Commands.Login;
 
@@ -28,7 +29,7 @@ public class LoginSentinelCommand : BaseCommand
 
         // Replaces any stored token; a failure on the URL write leaves the new token paired with
         // the old URL.
-        await File.WriteAllTextAsync(tokenFile, token);
+        OwnerOnlyFile.WriteAllText(tokenFile, token);
         await File.WriteAllTextAsync(urlFile, url);
 
         LogMessage.AsSuccess("Sentinel token stored successfully");
