@@ -78,6 +78,12 @@ public class IdentityTests
         Assert.Equal(["identity-refresh.lock"],
             Directory.GetFiles(Path.Combine(cli.Home, ".weltelio"), "identity-*").Select(Path.GetFileName));
         Assert.Contains("Not signed in", cli.Run("whoami").Output);
+
+        // A session whose access token file is gone is cleared all the same, its refresh token too.
+        await SignInAsync(cli, identity);
+        File.Delete(SessionFile(cli, "identity-access-token"));
+        Assert.Contains("Signed out.", cli.Run("logout").Output);
+        Assert.False(File.Exists(SessionFile(cli, "identity-refresh-token")));
     }
 
     [Fact]

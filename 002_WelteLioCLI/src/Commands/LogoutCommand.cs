@@ -30,9 +30,8 @@ public class LogoutCommand : BaseCommand
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
             ".weltelio");
 
-        // Only the access token file decides whether a session exists; if it is missing, the other
-        // files are left in place.
-        if (!File.Exists(Path.Combine(talaryonDir, "identity-access-token")))
+        // Any remaining session file means a session exists, even without the access token file.
+        if (!Array.Exists(SessionFiles, file => File.Exists(Path.Combine(talaryonDir, file))))
         {
             LogMessage.AsInfo("Not signed in.");
             return;
