@@ -5,9 +5,9 @@ using WelteLio.CLI.Services;
 namespace WelteLio.Tests;
 
 /// <summary>
-/// `registry init` as root, through the CLI: the upstream is a stand-in Registry in the test (plain
-/// HTTP on a free port) holding the stand-in Registry as module `registry` (its framework-dependent
-/// publish, see the test project, with a launcher), signed with the test's key. The daemonless
+/// `registry init` as root, through the CLI: the upstream is a stand-in Registry in the test (https
+/// on a free port, its certificate trusted by the CLI and, through a drop-in, by the service) holding
+/// the stand-in Registry as module `registry` (its framework-dependent publish, see the test project, with a launcher), signed with the test's key. The daemonless
 /// systemctl of .ci/run starts it as service `registry` on 127.0.0.1:5384, the address init fixes.
 /// The test leaves no service, module, configuration or mirrored copy behind.
 /// </summary>
@@ -19,6 +19,7 @@ public sealed class RegistryInitTests : IAsyncLifetime
     private const string Module = "/var/lib/weltelio/modules/registry";
     private const string Config = "/etc/weltelio/registry.yaml";
     private const string Unit = "/etc/systemd/system/weltelio-registry.service";
+    private const string DropIn = Unit + ".d";
     private const string Mirrored = "/var/lib/weltelio/registry-storage/registry";
 
     private readonly string _folder = Directory.CreateTempSubdirectory("weltelio-registry-init-").FullName;
@@ -31,11 +32,16 @@ public sealed class RegistryInitTests : IAsyncLifetime
     {
         var data = Path.Combine(_folder, "data");
         RegistrySetup.AddPublishedModule(data, "registry", "Registry (stand-in)", "RegistryStandIn.dll", _releaseKey);
-        _upstream = Stubs.Registry.Program.Build(["--data", data, "--urls", "http://127.0.0.1:0", "--token", Token]);
+        _upstream = RegistrySetup.BuildHttps(_folder, data, Token);
         await _upstream.StartAsync();
         _upstreamUrl = _upstream.Urls.Single();
 
         RegistrySetup.TrustReleaseKey(_cli, _releaseKey);
+        _cli.Variables["SSL_CERT_FILE"] = Path.Combine(_folder, "tls.crt");
+        // The service (user weltelio) can't read the test's own folder: the certificate goes beside the drop-in.
+        Directory.CreateDirectory(DropIn);
+        File.Copy(Path.Combine(_folder, "tls.crt"), Path.Combine(DropIn, "upstream.crt"));
+        File.WriteAllText(Path.Combine(DropIn, "upstream-tls.conf"), $"[Service]\nEnvironment=SSL_CERT_FILE={DropIn}/upstream.crt\n");
     }
 
     public async Task DisposeAsync()
@@ -43,6 +49,7 @@ public sealed class RegistryInitTests : IAsyncLifetime
         if (File.Exists(Unit)) _cli.Run("service", "delete", "registry", "-y");
         if (Directory.Exists(Module)) _cli.Run("module", "remove", "registry", "-y");
         File.Delete(Config);
+        if (Directory.Exists(DropIn)) Directory.Delete(DropIn, true);
         if (Directory.Exists(Mirrored)) Directory.Delete(Mirrored, true);
         File.Delete($"/var/lib/weltelio/cache/registry-1.0.0-{RidHelper.CurrentRid()}.tar.gz");
         File.Delete("/var/log/journal/weltelio-registry.service.log");
@@ -55,6 +62,11 @@ public sealed class RegistryInitTests : IAsyncLifetime
     [Fact]
     public void InitStartsTheLocalRegistryAsAServiceAndPointsTheCliAtIt()
     {
+        // The upstream's token and archives travel over https only.
+        var (plain, _, plainError) = _cli.Run("registry", "init", "--upstream", "http://127.0.0.1:1", "--upstream-token", Token);
+        Assert.Equal(1, plain);
+        Assert.Contains("The upstream Registry must be reached over https", plainError);
+
         var output = Ok("registry", "init", "--upstream", _upstreamUrl, "--upstream-token", Token);
 
         Assert.Contains("Installed registry 1.0.0.", output);

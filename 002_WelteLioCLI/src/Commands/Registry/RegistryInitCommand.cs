@@ -61,6 +61,10 @@ public class RegistryInitCommand : BaseCommand
 
         string upstreamUrl = SetupSteps.NormalizeUrl(ParseResult.GetValue(_upstream)!);
 
+        // The upstream's token and the module archives this host will run come over https, as for `registry use`.
+        if (!upstreamUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            throw new UserErrorException($"The upstream Registry must be reached over https: '{upstreamUrl}' is not an https address.");
+
         string? upstreamToken = ParseResult.GetValue(_upstreamToken);
 
         if (upstreamToken is not null)
