@@ -22,8 +22,8 @@ public class GetServiceCommand : BaseCommand
         
         try
         {
-            // Both streams are redirected so the output is shown on success and only stderr on
-            // failure.
+            // Both streams are redirected so the status output is shown whenever systemctl prints
+            // one, and stderr otherwise.
             ProcessStartInfo startInfo = new ProcessStartInfo("systemctl", new[] { "status", $"{boundaryName}.service" })
             {
                 RedirectStandardOutput = true,
@@ -43,9 +43,9 @@ public class GetServiceCommand : BaseCommand
             string output = await process.StandardOutput.ReadToEndAsync();
             string error = await process.StandardError.ReadToEndAsync();
             
-            // systemctl status exits non-zero for a stopped or failed unit too, so those states
-            // are reported as errors.
-            if (process.ExitCode == 0)
+            // systemctl status exits non-zero for a stopped or failed unit too, so its status
+            // output is still shown in those states.
+            if (process.ExitCode == 0 || !string.IsNullOrWhiteSpace(output))
             {
                 LogMessage.AsInfo(output);
             }
