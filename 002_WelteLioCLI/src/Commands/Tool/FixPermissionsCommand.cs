@@ -53,16 +53,22 @@ public class FixPermissionsCommand : BaseCommand
                 else
                 {
                     RunCommand($"find \"{dir}\" -type f -exec chmod 644 {{}} \\;", $"chmod files for {dir}");
+                    var modulesDir = Path.Combine(dir, "modules");
+                    if (Directory.Exists(modulesDir))
+                    {
+                        RunCommand($"find \"{modulesDir}\" -type f -exec chmod 755 {{}} \\;", $"chmod files for {modulesDir}");
+                    }
                 }
 
                 // Certificate keys - readable by owner and group
-                var keyFile = Path.Combine(dir, "certs", "mcp.bellemex.example", "mcp.bellemex.example.key");
+                var certsDir = Path.GetFileName(dir) == "certs" ? dir : Path.Combine(dir, "certs");
+                var keyFile = Path.Combine(certsDir, "mcp.bellemex.example", "mcp.bellemex.example.key");
                 if (File.Exists(keyFile))
                 {
                     RunCommand($"chmod 640 \"{keyFile}\"", "chmod cert key");
                 }
 
-                var certFile = Path.Combine(dir, "certs", "mcp.bellemex.example", "mcp.bellemex.example.crt");
+                var certFile = Path.Combine(certsDir, "mcp.bellemex.example", "mcp.bellemex.example.crt");
                 if (File.Exists(certFile))
                 {
                     RunCommand($"chmod 644 \"{certFile}\"", "chmod cert");
@@ -98,12 +104,14 @@ public class FixPermissionsCommand : BaseCommand
                 CreateNoWindow = true
             });
 
+            var errorTask = process?.StandardError.ReadToEndAsync();
+            process?.StandardOutput.ReadToEnd();
             process?.WaitForExit();
 
-            // stderr is read only on failure and after exit; a successful run discards its output.
+            // stderr is logged only on failure; a successful run discards its output.
             if (process?.ExitCode != 0)
             {
-                var error = process.StandardError.ReadToEnd();
+                var error = errorTask?.Result;
                 if (!string.IsNullOrEmpty(error))
                 {
                     LogMessage.AsWarning($"{description}: {error.Trim()}");
