@@ -181,18 +181,25 @@ public sealed class HardenTests : IDisposable
     private const string SystemdRuntime = "/run/systemd/system";
     // A service configuration with listeners, as warden-1's.
     private const string Config = "/etc/weltelio/warden-1.yaml";
+    // root's keys: root holds one in these tests (one is made when there are none, and taken away after).
+    private const string RootKeys = "/root/.ssh/authorized_keys";
 
     private readonly Cli _cli = new();
     private readonly bool _madeSystemdRuntime = !Directory.Exists(SystemdRuntime);
+    private readonly bool _madeRootKeys = !File.Exists(RootKeys);
 
     public HardenTests()
     {
         Directory.CreateDirectory(SystemdRuntime);
+        if (!_madeRootKeys) return;
+        Directory.CreateDirectory(Path.GetDirectoryName(RootKeys)!);
+        File.WriteAllText(RootKeys, "ssh-ed25519 AAAAC3NzaC1lZDI1NTE5AAAAIFx0ZXN0LWtleS1vZi10aGUtaGFyZGVuLXRlc3Q test\n");
     }
 
     public void Dispose()
     {
         if (_madeSystemdRuntime) Directory.Delete(SystemdRuntime);
+        if (_madeRootKeys) File.Delete(RootKeys);
         File.Delete(Config);
         _cli.Dispose();
     }
@@ -214,6 +221,11 @@ public sealed class HardenTests : IDisposable
         Assert.Matches(@"(new|unchanged|changed) +/etc/ssh/sshd_config\.d/10-weltelio\.conf", output);
         Assert.Contains("Nothing changed. Run again with --apply to change the host.", output);
         Assert.Equal(before, ProfileFiles());
+
+        // Only `nobody` may log in, and it has no key: passwords stay, although root has one.
+        var (restricted, restrictedOutput, restrictedError) = _cli.Run("host", "harden", "--ssh-user", "nobody");
+        Assert.True(restricted == 0, restrictedOutput + restrictedError);
+        Assert.Contains("passwords stay allowed", restrictedOutput);
     }
 
     [Fact]

@@ -195,7 +195,8 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
         var aghPorts = AdGuardPorts(candidates);
         var facts = new HostFacts(
             listeners.Distinct().ToList(),
-            KeyLoginSetUp(),
+            // With --ssh-user only those accounts log in: passwords go only when one of them has a key.
+            sshUsers.Count > 0 ? sshUsers.Any(UserHasKey) : KeyLoginSetUp(),
             sshUsers,
             ports.Open, extraPorts, allowed.Distinct().ToList())
         {
@@ -233,6 +234,15 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
         // don't count.
         return files.Where(File.Exists).Any(path => File.ReadLines(path).Any(line =>
             Regex.IsMatch(line, @"(^|\s)(ssh-(ed25519|rsa)|ecdsa-sha2-|sk-(ssh-ed25519|ecdsa-sha2-))")));
+    }
+
+    /// <summary>Whether the account's authorized_keys, under its home in /etc/passwd, holds a key.</summary>
+    public static bool UserHasKey(string user)
+    {
+        var entry = File.ReadLines("/etc/passwd").Select(l => l.Split(':')).FirstOrDefault(f => f.Length > 5 && f[0] == user);
+        var path = entry == null ? null : Path.Combine(entry[5], ".ssh", "authorized_keys");
+        return path != null && File.Exists(path) && File.ReadLines(path).Any(line =>
+            Regex.IsMatch(line, @"(^|\s)(ssh-(ed25519|rsa)|ecdsa-sha2-|sk-(ssh-ed25519|ecdsa-sha2-))"));
     }
 
     /// <summary>

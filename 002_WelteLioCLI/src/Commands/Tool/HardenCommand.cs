@@ -80,8 +80,8 @@ public class HardenCommand : BaseCommand
         var files = HardeningProfile.Render(facts);
 
         LogMessage.AsInfo("Hardening profile v1:");
-        // Passwords are switched off only when some account has a key, so a host with no keys
-        // keeps password login rather than locking every admin out.
+        // Passwords are switched off only when an account that may log in has a key, so a host
+        // with no such keys keeps password login rather than locking every admin out.
         LogMessage.AsInfo("  SSH on port " + string.Join(", ", facts.SshPorts) + ", " + (facts.KeyLoginSetUp ? "keys only" : "passwords stay allowed: no SSH key is set up for any account") + (facts.SshUsers.Count > 0 ? ", only " + string.Join(", ", facts.SshUsers) : ""));
         LogMessage.AsInfo("  Inbound open: SSH, ICMP, DHCP" + ((facts.WelteLioPorts.Count + facts.ExtraPorts.Count) > 0 ? ", " : "") + string.Join(", ", facts.WelteLioPorts.Concat(facts.ExtraPorts).Distinct().Order()));
 
@@ -128,10 +128,12 @@ public class HardenCommand : BaseCommand
             sshPorts.Add(22);
         }
 
+        var sshUsers = ParseResult.GetValue(_sshUsers) ?? Array.Empty<string>();
+
         return new HostFacts(
             sshPorts.Distinct().ToList(),
-            KeyLoginSetUp(),
-            ParseResult.GetValue(_sshUsers) ?? Array.Empty<string>(),
+            sshUsers.Length > 0 ? sshUsers.Any(WelteLio.Shared.Hosts.Hardening.HardeningApplier.UserHasKey) : KeyLoginSetUp(),
+            sshUsers,
             WelteLioPorts(),
             ParseResult.GetValue(_allowPorts) ?? Array.Empty<int>());
     }
