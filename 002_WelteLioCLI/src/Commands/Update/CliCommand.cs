@@ -31,12 +31,14 @@ public class CliCommand : BaseCommand
         using var process = new Process();
         process.StartInfo = startInfo;
         process.Start();
-        // Both streams are read only after exit; output large enough to fill a pipe buffer could
-        // stall the child before it exits.
+        // Both streams are read while the child runs so a full pipe buffer cannot stall it
+        // before it exits.
+        var outputTask = process.StandardOutput.ReadToEndAsync();
+        var errorTask = process.StandardError.ReadToEndAsync();
         await process.WaitForExitAsync();
 
-        var output = await process.StandardOutput.ReadToEndAsync();
-        var error = await process.StandardError.ReadToEndAsync();
+        var output = await outputTask;
+        var error = await errorTask;
 
         if (process.ExitCode == 0)
         {
