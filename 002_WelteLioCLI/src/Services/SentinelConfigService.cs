@@ -27,13 +27,13 @@ public class SentinelConfigService : ISentinelConfigService
             return envValue;
 
         var accessPath = GetConfigFilePath(IdentityAccessTokenFile);
-        // The file contents are returned untrimmed, so a trailing newline in the file becomes part
+        // The file contents are trimmed, so a trailing newline in the file does not become part
         // of the token.
         if (File.Exists(accessPath))
-            return File.ReadAllText(accessPath);
+            return File.ReadAllText(accessPath).Trim();
 
         var authPath = GetConfigFilePath(SentinelLocalTokenFile);
-        return File.Exists(authPath) ? File.ReadAllText(authPath) : null;
+        return File.Exists(authPath) ? File.ReadAllText(authPath).Trim() : null;
     }
 
     public string? GetSentinelUrl()
