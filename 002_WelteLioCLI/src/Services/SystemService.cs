@@ -64,19 +64,19 @@ public class SystemService : ISystemService
 
         // The reload has to come before enable, or systemd will not know the new unit yet.
         await ProcessRunner.RunAsync("systemctl", "daemon-reload");
-        await ProcessRunner.RunAsync("systemctl", $"enable {serviceName}");
+        await ProcessRunner.RunAsync("systemctl", $"enable \"{serviceName}\"");
     }
 
     public async Task EnableAsync(Service service)
     {
         var serviceName = GetServiceName(service);
-        await ProcessRunner.RunAsync("systemctl", $"enable {serviceName}");
+        await ProcessRunner.RunAsync("systemctl", $"enable \"{serviceName}\"");
     }
 
     public async Task DisableAsync(Service service)
     {
         var serviceName = GetServiceName(service);
-        await ProcessRunner.RunAsync("systemctl", $"disable {serviceName}");
+        await ProcessRunner.RunAsync("systemctl", $"disable \"{serviceName}\"");
     }
 
     public async Task UninstallAsync(Service service)
@@ -85,8 +85,8 @@ public class SystemService : ISystemService
         
         // Disable runs first and stop second, so the unit is no longer enabled by the time it
         // stops.
-        await ProcessRunner.RunAsync("systemctl", $"disable {serviceName}");
-        await ProcessRunner.RunAsync("systemctl", $"stop {serviceName}");
+        await ProcessRunner.RunAsync("systemctl", $"disable \"{serviceName}\"");
+        await ProcessRunner.RunAsync("systemctl", $"stop \"{serviceName}\"");
 
         var unitFilePath = $"/etc/systemd/system/{serviceName}.service";
         if (File.Exists(unitFilePath))
