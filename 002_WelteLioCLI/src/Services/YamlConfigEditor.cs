@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using YamlDotNet.RepresentationModel;
 
 namespace WelteLio.CLI.Services;
@@ -61,7 +62,7 @@ public static class YamlConfigEditor
         stream.Save(output, assignAnchors: false);
         // The "..." document end marker is removed, and the text always ends in exactly one
         // newline.
-        return output.ToString().Replace("...\n", "").TrimEnd() + "\n";
+        return Regex.Replace(output.ToString(), @"^\.\.\.\r?$\n?", "", RegexOptions.Multiline).TrimEnd() + "\n";
     }
 
     /// <summary>
