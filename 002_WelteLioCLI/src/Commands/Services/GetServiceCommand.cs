@@ -36,12 +36,14 @@ public class GetServiceCommand : BaseCommand
             process.StartInfo = startInfo;
             process.Start();
             
-            // The streams are read only after exit, so output larger than the pipe buffer could
-            // leave systemctl waiting to write.
+            // The streams are read while systemctl runs, so output larger than the pipe buffer
+            // can't leave it waiting to write.
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+            var errorTask = process.StandardError.ReadToEndAsync();
             await process.WaitForExitAsync();
             
-            string output = await process.StandardOutput.ReadToEndAsync();
-            string error = await process.StandardError.ReadToEndAsync();
+            string output = await outputTask;
+            string error = await errorTask;
             
             // systemctl status exits non-zero for a stopped or failed unit too, so its status
             // output is still shown in those states.

@@ -43,12 +43,14 @@ public class ShowServiceCommand : BaseCommand
             using var process = new Process { StartInfo = processInfo };
             ProcessRunner.Trace(processInfo);
             process.Start();
-            // Waiting before reading the pipes assumes systemctl status output fits the pipe
-            // buffer; a larger output could keep the child blocked on write.
+            // Both pipes are read while systemctl runs, so a status larger than the pipe buffer
+            // can't keep it blocked on write.
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+            var errorTask = process.StandardError.ReadToEndAsync();
             await process.WaitForExitAsync();
 
-            string output = await process.StandardOutput.ReadToEndAsync();
-            string error = await process.StandardError.ReadToEndAsync();
+            string output = await outputTask;
+            string error = await errorTask;
 
             // systemctl status exits 3 for a unit that exists but is stopped, with its status on
             // stdout; a unit that doesn't exist leaves stdout empty and its message on stderr.
