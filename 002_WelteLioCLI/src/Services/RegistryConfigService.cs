@@ -32,8 +32,8 @@ public class RegistryConfigService : IRegistryConfigService
         var idsTokenPath = GetConfigFilePath(IdentityAccessTokenFile);
         if (File.Exists(idsTokenPath))
         {
-            // The file is returned as read, including any trailing newline.
-            return File.ReadAllText(idsTokenPath);
+            // Trimmed, so a trailing newline in the file does not become part of the token.
+            return File.ReadAllText(idsTokenPath).Trim();
         }
 
         var localTokenPath = GetConfigFilePath(RegistryLocalTokenFile);
@@ -42,7 +42,7 @@ public class RegistryConfigService : IRegistryConfigService
             return null;
         }
 
-        return File.ReadAllText(localTokenPath);
+        return File.ReadAllText(localTokenPath).Trim();
     }
 
     public string? GetRegistryUrl()
