@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using WelteLio.Shared.Http.Filters;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.RateLimiting;
 using Microsoft.AspNetCore.ResponseCompression;
 using Microsoft.Extensions.DependencyInjection;
@@ -54,9 +55,14 @@ public static class HttpExtensions
     public static IApplicationBuilder UseRequestSizeLimit(this IApplicationBuilder app, long maxRequestBodySize) =>
         app.Use((context, next) =>
         {
-            // A request with no Content-Length, such as a chunked one, compares as false and
-            // passes. A length equal to the limit also passes. A refused request gets an empty 413
-            // and the rest of the pipeline never runs.
+            // A request with no Content-Length, such as a chunked one, is held to the limit by the
+            // server as its body is read. A length equal to the limit passes. A refused request
+            // gets an empty 413 and the rest of the pipeline never runs.
+            var sizeFeature = context.Features.Get<IHttpMaxRequestBodySizeFeature>();
+            if (sizeFeature is { IsReadOnly: false })
+            {
+                sizeFeature.MaxRequestBodySize = maxRequestBodySize;
+            }
             if (context.Request.ContentLength > maxRequestBodySize)
             {
                 context.Response.StatusCode = StatusCodes.Status413RequestEntityTooLarge;
