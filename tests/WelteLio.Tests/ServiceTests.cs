@@ -51,12 +51,19 @@ public sealed class ServiceTests : IDisposable
     }
 
     [Fact]
-    public void CreateOfAModuleNotInstalledFails()
+    public void CreateOfAModuleNotInstalledOrNamingAProgramOutsideItFails()
     {
         var (code, _, error) = _cli.Run("service", "create", Name, "--module", "hello-missing");
 
         Assert.NotEqual(0, code);
         Assert.Contains("Module 'hello-missing' is not installed. Please install it first.", error);
+        Assert.False(File.Exists(Unit));
+
+        // A definition whose executable is an absolute path leads out of the module: refused.
+        File.WriteAllText(Path.Combine(ModuleDirectory, "weltelio.module.json"), """{"name":"hello","executable":"/bin/sh"}""");
+        var (rooted, _, rootedError) = _cli.Run("service", "create", Name, "--module", "hello");
+        Assert.NotEqual(0, rooted);
+        Assert.Contains("invalid 'executable' field", rootedError);
         Assert.False(File.Exists(Unit));
     }
 

@@ -57,7 +57,8 @@ public class ServiceService : IServiceService
         var json = await File.ReadAllTextAsync(moduleDefPath);
         var moduleDefinition = JsonSerializer.Deserialize<ModuleDefinition>(json);
         
-        if (moduleDefinition?.Executable == null)
+        // A rooted executable would lead out of the module directory (and out of a privileged service's copy).
+        if (moduleDefinition?.Executable == null || Path.IsPathRooted(moduleDefinition.Executable))
             throw new InvalidOperationException($"Module definition file 'weltelio.module.json' is missing or has invalid 'executable' field for module: {moduleName}");
 
         var executablePath = Path.Combine(moduleDir, moduleDefinition.Executable);
