@@ -67,15 +67,15 @@ public class LoginCommand : BaseCommand
         // expiry and client. The whole read-then-write runs under the same
         // lock the refresh path uses, so a refresh in flight can't write
         // back the previous session afterwards.
-        var talaryonDir = System.IO.Path.Combine(
+        var welteLioDir = System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
             ".weltelio");
         // Must exist before locking, because the lock file lives inside it.
-        Directory.CreateDirectory(talaryonDir);
+        Directory.CreateDirectory(welteLioDir);
 
         // Waits up to 10 seconds; null means another process kept the lock for that whole time.
         using var lockHandle = await CrossProcessFileLock.TryAcquireAsync(
-            System.IO.Path.Combine(talaryonDir, "identity-refresh.lock"),
+            System.IO.Path.Combine(welteLioDir, "identity-refresh.lock"),
             TimeSpan.FromSeconds(10),
             CancellationToken.None);
 
@@ -92,16 +92,16 @@ public class LoginCommand : BaseCommand
 
         // Only the two token files go through OwnerOnlyFile; the other session files are written
         // with File.WriteAllTextAsync.
-        await File.WriteAllTextAsync(System.IO.Path.Combine(talaryonDir, "identity-client-id"), clientId);
-        OwnerOnlyFile.WriteAllText(System.IO.Path.Combine(talaryonDir, "identity-access-token"), tokens.AccessToken);
+        await File.WriteAllTextAsync(System.IO.Path.Combine(welteLioDir, "identity-client-id"), clientId);
+        OwnerOnlyFile.WriteAllText(System.IO.Path.Combine(welteLioDir, "identity-access-token"), tokens.AccessToken);
         await File.WriteAllTextAsync(
-            System.IO.Path.Combine(talaryonDir, "identity-expires-at"),
+            System.IO.Path.Combine(welteLioDir, "identity-expires-at"),
             tokens.ExpiresAt.ToString("O"));
         await File.WriteAllTextAsync(
-            System.IO.Path.Combine(talaryonDir, "identity-last-login"),
+            System.IO.Path.Combine(welteLioDir, "identity-last-login"),
             DateTimeOffset.UtcNow.ToString("O"));
 
-        var refreshTokenFile = System.IO.Path.Combine(talaryonDir, "identity-refresh-token");
+        var refreshTokenFile = System.IO.Path.Combine(welteLioDir, "identity-refresh-token");
 
         if (tokens.RefreshToken != null)
         {

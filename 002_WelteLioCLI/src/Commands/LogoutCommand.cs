@@ -26,12 +26,12 @@ public class LogoutCommand : BaseCommand
 
     protected override async Task ExecuteAsync()
     {
-        var talaryonDir = Path.Combine(
+        var welteLioDir = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
             ".weltelio");
 
         // Any remaining session file means a session exists, even without the access token file.
-        if (!Array.Exists(SessionFiles, file => File.Exists(Path.Combine(talaryonDir, file))))
+        if (!Array.Exists(SessionFiles, file => File.Exists(Path.Combine(welteLioDir, file))))
         {
             LogMessage.AsInfo("Not signed in.");
             return;
@@ -40,7 +40,7 @@ public class LogoutCommand : BaseCommand
         // Same lock as the refresh path: a refresh in flight must not write
         // the session back after it was removed.
         using var lockHandle = await CrossProcessFileLock.TryAcquireAsync(
-            Path.Combine(talaryonDir, "identity-refresh.lock"),
+            Path.Combine(welteLioDir, "identity-refresh.lock"),
             TimeSpan.FromSeconds(10),
             CancellationToken.None);
 
@@ -54,7 +54,7 @@ public class LogoutCommand : BaseCommand
         // Files that are missing are skipped, so a partial session is still cleared.
         foreach (var file in SessionFiles)
         {
-            var path = Path.Combine(talaryonDir, file);
+            var path = Path.Combine(welteLioDir, file);
 
             if (File.Exists(path))
             {

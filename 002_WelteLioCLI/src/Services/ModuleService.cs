@@ -93,15 +93,14 @@ public class ModuleService : IModuleService
         ProcessRunner.Trace(psi);
         using var process = new Process { StartInfo = psi };
         process.Start();
-        // Despite its name, this task reads stderr; it runs while stdout is drained so that
-        // neither pipe fills and blocks tar.
-        var stdoutTask = process.StandardError.ReadToEndAsync();
+        // stderr is read while stdout is drained, so that neither pipe fills and blocks tar.
+        var stderrTask = process.StandardError.ReadToEndAsync();
         process.StandardOutput.ReadToEnd();
         process.WaitForExit();
 
         if (process.ExitCode != 0)
         {
-            throw new IOException($"Failed to extract archive: {stdoutTask.Result}");
+            throw new IOException($"Failed to extract archive: {stderrTask.Result}");
         }
     }
 

@@ -579,9 +579,9 @@ public class McpClient : IMcpClient, IDisposable
             _logger?.LogDebug("Calling MCP CallTool {ToolName} at endpoint: {Endpoint}", toolName, _options.Endpoint);
 
             var metadata = await CreateMetadataAsync(linkedCancellation.Token);
-            var tkn = await GetValidTokenAsync(linkedCancellation.Token);
+            var token = await GetValidTokenAsync(linkedCancellation.Token);
 
-            if (string.IsNullOrEmpty(tkn))
+            if (string.IsNullOrEmpty(token))
             {
                 _logger?.LogError("Failed to obtain token for MCP CallTool");
                 return new GrpcCallToolResponse
@@ -594,7 +594,7 @@ public class McpClient : IMcpClient, IDisposable
 
             var request = new GrpcCallToolRequest
             {
-                Token = tkn,
+                Token = token,
                 ToolName = toolName,
                 Arguments = arguments,
                 UserToken = userToken ?? string.Empty

@@ -79,10 +79,9 @@ public class SentinelActivateCommand : BaseCommand
         // all the comparison below uses.
         ourKey.ImportFromPem(await File.ReadAllTextAsync(File.Exists(publicPath) ? publicPath : keyPath));
 
-        // Despite its name this holds the full SubjectPublicKeyInfo bytes, not a hash; the
-        // comparison is byte-for-byte.
-        var csrKeyHash = intermediate.PublicKey.GetRSAPublicKey()!.ExportSubjectPublicKeyInfo();
-        if (!csrKeyHash.SequenceEqual(ourKey.ExportSubjectPublicKeyInfo()))
+        // The full SubjectPublicKeyInfo bytes, compared byte for byte.
+        var intermediateKey = intermediate.PublicKey.GetRSAPublicKey()!.ExportSubjectPublicKeyInfo();
+        if (!intermediateKey.SequenceEqual(ourKey.ExportSubjectPublicKeyInfo()))
         {
             throw new UserErrorException("The signed intermediate isn't for this host's key: sign the CSR this host wrote.");
         }

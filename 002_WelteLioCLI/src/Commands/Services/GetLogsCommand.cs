@@ -23,10 +23,10 @@ public class GetLogsCommand : BaseCommand
         int lines = GetValue<int, LinesOption>();
  
         IServiceService serviceService = GetRequiredService<IServiceService>();
-        string boundaryName = serviceService.GetSystemdServiceName(name);
+        string systemdServiceName = serviceService.GetSystemdServiceName(name);
         
         // Passed as a list, so each argument reaches journalctl unsplit and no shell is involved.
-        List<string> journalctlArgs = ["-u", $"{boundaryName}.service", "--no-pager", "-n", $"{lines}"];
+        List<string> journalctlArgs = ["-u", $"{systemdServiceName}.service", "--no-pager", "-n", $"{lines}"];
         if (follow)
         {
             journalctlArgs.Add("-f");

@@ -18,13 +18,13 @@ public class GetServiceCommand : BaseCommand
         string name = GetValue<string, ServiceArgument>();
         
         IServiceService serviceService = GetRequiredService<IServiceService>();
-        string boundaryName = serviceService.GetSystemdServiceName(name);
+        string systemdServiceName = serviceService.GetSystemdServiceName(name);
         
         try
         {
             // Both streams are redirected so the status output is shown whenever systemctl prints
             // one, and stderr otherwise.
-            ProcessStartInfo startInfo = new ProcessStartInfo("systemctl", new[] { "status", $"{boundaryName}.service" })
+            ProcessStartInfo startInfo = new ProcessStartInfo("systemctl", new[] { "status", $"{systemdServiceName}.service" })
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
