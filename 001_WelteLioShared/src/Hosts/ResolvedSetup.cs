@@ -27,7 +27,7 @@ public sealed record ResolverFacts(
 public sealed record IfupdownStanza(string Interface, string Family, string Method);
 
 /// <summary>
-/// The way DNS is set up on a machine whose resolver state is in resolvconf's place (<c>Plan-internal-dns.md</c>, step 5): the refusal (what a machine must not
+/// The way DNS is set up on a machine whose resolver state is in resolvconf's place: the refusal (what a machine must not
 /// have before the change, decided from what it has), and what the change writes.
 /// </summary>
 /// <remarks>

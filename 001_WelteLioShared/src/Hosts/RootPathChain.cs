@@ -4,7 +4,7 @@ namespace WelteLio.Shared.Hosts;
 
 /// <summary>
 /// What the permission check and the security doctor know about a path's chain from the root directory
-/// down (the audit's B1/L1 finding, plan/Plan-root-owned-data.md).
+/// down.
 /// </summary>
 /// <remarks>
 /// stat(1) on the path alone says nothing about its parents: /opt/tool/bin/run can be root:root 755

@@ -1,8 +1,7 @@
 namespace WelteLio.Shared.Hosts;
 
 /// <summary>
-/// Where a Runner's host may stand, and where it may not
-/// (plan/Plan-runner-on-kubernetes.md: the security audit).
+/// Where a Runner's host may stand, and where it may not.
 /// </summary>
 /// <remarks>
 /// A Runner executes whatever commands it's sent: on a host that also runs the services, those

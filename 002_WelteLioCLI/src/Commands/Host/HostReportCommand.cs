@@ -12,8 +12,7 @@ using WelteLio.Shared.Models.Hosts;
 namespace WelteLio.CLI.Commands.Host;
 
 /// <summary>
-/// <c>weltelio host report</c> - what this host's Warden found (<c>plan/Plan-host-security.md</c>,
-/// phase 5): asks Warden over its unix socket (to be installed as a <c>warden --privileged</c>
+/// <c>weltelio host report</c> - what this host's Warden found: asks Warden over its unix socket (to be installed as a <c>warden --privileged</c>
 /// service) and prints it. Root, like the rest of <c>host</c>.
 /// </summary>
 public class HostReportCommand : BaseCommand

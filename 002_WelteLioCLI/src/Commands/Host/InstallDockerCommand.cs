@@ -23,7 +23,7 @@ public class InstallDockerCommand : BaseCommand
     private const string AptNonInteractiveArgs = "-o Dpkg::Use-Pty=0";
 
     /// <summary>
-    /// The bridge talks to Valkey by hostname (plan/Plan-gateway-hardening.md, decision 1): on the host
+    /// The bridge talks to Valkey by hostname: on the host
     /// network a container can't, and the loopback then couldn't be closed off from a host port route.
     /// </summary>
     public const string NetworkDropIn = WeltelioHome + "/.config/systemd/user/docker.service.d/10-weltelio-network.conf";
@@ -241,7 +241,7 @@ public class InstallDockerCommand : BaseCommand
 
     /// <summary>
     /// weltelio's home must be /var/lib/weltelio/home BEFORE rootless Docker sets up (socket, state and logs
-    /// all derive from the XDG ids below that path - plan/Plan-io-layout.md, decision 5).
+    /// all derive from the XDG ids below that path).
     /// </summary>
     private static async Task EnsureHomeDirectoryAsync()
     {
