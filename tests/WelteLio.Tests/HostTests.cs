@@ -15,7 +15,7 @@ public class HostTests
         // The CLI as its users get it: packed as the weltelio.cli tool, served by a feed the
         // user's NuGet configuration names.
         var feed = Path.Combine(cli.Home, "feed");
-        var project = Path.Combine(HostSetup.RepositoryRoot(), "002_WelteLioCLI");
+        var project = Path.Combine(HostSetup.RepositoryRoot(), "WelteLio.CLI");
         var configuration = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent!.Name;
         var (packed, packOutput, packError) = HostSetup.Run("dotnet", "pack", project, "--no-build", "-c", configuration, "-o", feed);
         Assert.True(packed == 0, packOutput + packError);
