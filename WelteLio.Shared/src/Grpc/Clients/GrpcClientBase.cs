@@ -122,7 +122,6 @@ public abstract class GrpcClientBase : IServiceClient, IDisposable
         {
             // MutualAuth mode: Validate against specific CA certificate file
             var caCert = new System.Security.Cryptography.X509Certificates.X509Certificate2(options.CaCertificatePath);
-            var caThumbprint = caCert.Thumbprint;
             
             // Custom validation callback to validate against the Server certificate
             handler.ServerCertificateCustomValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
@@ -144,16 +143,8 @@ public abstract class GrpcClientBase : IServiceClient, IDisposable
                     // The intermediates the server sent are in the chain built for the handshake.
                     foreach (var element in chain.ChainElements)
                         caChain.ChainPolicy.ExtraStore.Add(element.Certificate);
-                    if (!caChain.Build(certificate))
-                        return false;
-
-                    for (int i = 0; i < caChain.ChainElements.Count; i++)
-                    {
-                        if (caChain.ChainElements[i].Certificate.Thumbprint.Equals(caThumbprint, StringComparison.OrdinalIgnoreCase))
-                        {
-                            return true;
-                        }
-                    }
+                    // With the CA as the only trusted root, a chain that builds ends at the CA.
+                    return caChain.Build(certificate);
                 }
 
                 return false;
