@@ -229,21 +229,23 @@ public sealed class HardeningApplier(Action<HardeningLog, string> log)
         if (Directory.Exists("/home"))
             files.AddRange(Directory.GetDirectories("/home")
                 .Select(home => Path.Combine(home, ".ssh", "authorized_keys")));
-        // A key counts only if a line has a known key type, such as ssh-ed25519, ssh-rsa,
-        // ecdsa-sha2-, or the sk- security-key forms. Comments, blank lines and options alone
-        // don't count.
-        return files.Where(File.Exists).Any(path => File.ReadLines(path).Any(line =>
-            Regex.IsMatch(line, @"(^|\s)(ssh-(ed25519|rsa)|ecdsa-sha2-|sk-(ssh-ed25519|ecdsa-sha2-))")));
+        return files.Any(HoldsKey);
     }
 
     /// <summary>Whether the account's authorized_keys, under its home in /etc/passwd, holds a key.</summary>
     public static bool UserHasKey(string user)
     {
         var entry = File.ReadLines("/etc/passwd").Select(l => l.Split(':')).FirstOrDefault(f => f.Length > 5 && f[0] == user);
-        var path = entry == null ? null : Path.Combine(entry[5], ".ssh", "authorized_keys");
-        return path != null && File.Exists(path) && File.ReadLines(path).Any(line =>
-            Regex.IsMatch(line, @"(^|\s)(ssh-(ed25519|rsa)|ecdsa-sha2-|sk-(ssh-ed25519|ecdsa-sha2-))"));
+        return entry != null && HoldsKey(Path.Combine(entry[5], ".ssh", "authorized_keys"));
     }
+
+    /// <summary>Whether an authorized_keys file is there and holds a key.</summary>
+    static bool HoldsKey(string path) =>
+        // A key counts only if a line has a known key type, such as ssh-ed25519, ssh-rsa,
+        // ecdsa-sha2-, or the sk- security-key forms. Comments, blank lines and options alone
+        // don't count.
+        File.Exists(path) && File.ReadLines(path).Any(line =>
+            Regex.IsMatch(line, @"(^|\s)(ssh-(ed25519|rsa)|ecdsa-sha2-|sk-(ssh-ed25519|ecdsa-sha2-))"));
 
     /// <summary>
     /// The services' listeners from the files under /etc/weltelio: non-loopback ones open
