@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Commands.Host;
@@ -21,31 +20,13 @@ public class UpdateCliCommand : BaseCommand
 
         LogMessage.AsInfo("Updating WelteLio CLI...");
 
-        var startInfo = new ProcessStartInfo
-        {
-            FileName = dotnetPath,
-            Arguments = "tool update -g weltelio.cli",
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-            CreateNoWindow = true
-        };
+        // ProcessRunner reads both streams while the process runs, so a large output can't fill a
+        // pipe buffer and stall the wait.
+        var result = await WelteLio.CLI.Services.ProcessRunner.RunAsync(dotnetPath, "tool update -g weltelio.cli");
+        var output = result.StandardOutput;
+        var error = result.StandardError;
 
-        using var process = new Process();
-        process.StartInfo = startInfo;
-        WelteLio.CLI.Services.ProcessRunner.Trace(startInfo);
-
-        // Both streams are redirected, so they are read while the process runs to keep a large
-        // output from filling a pipe buffer and stalling the wait.
-        process.Start();
-        var outputTask = process.StandardOutput.ReadToEndAsync();
-        var errorTask = process.StandardError.ReadToEndAsync();
-        await process.WaitForExitAsync();
-
-        var output = await outputTask;
-        var error = await errorTask;
-
-        if (process.ExitCode == 0)
+        if (result.ExitCode == 0)
         {
             LogMessage.AsSuccess("CLI updated successfully!");
             if (!string.IsNullOrEmpty(output.Trim()))
@@ -58,7 +39,7 @@ public class UpdateCliCommand : BaseCommand
             LogMessage.AsError($"Failed to update CLI: {error.Trim()}");
             // A failed update ends the CLI with the tool's own exit code, so scripts see the same
             // failure status.
-            Environment.Exit(process.ExitCode);
+            Environment.Exit(result.ExitCode);
         }
     }
 }

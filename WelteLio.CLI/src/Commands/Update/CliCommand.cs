@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Bellemex.Toolbox.Logging;
 
 namespace WelteLio.CLI.Commands.Update;
@@ -18,29 +17,13 @@ public class CliCommand : BaseCommand
 
         LogMessage.AsInfo("Updating WelteLio CLI...");
 
-        var startInfo = new ProcessStartInfo
-        {
-            FileName = dotnetPath,
-            Arguments = "tool update -g weltelio.cli",
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-            CreateNoWindow = true
-        };
+        // ProcessRunner reads both streams while the child runs, so a full pipe buffer cannot
+        // stall it before it exits.
+        var result = await WelteLio.CLI.Services.ProcessRunner.RunAsync(dotnetPath, "tool update -g weltelio.cli");
+        var output = result.StandardOutput;
+        var error = result.StandardError;
 
-        using var process = new Process();
-        process.StartInfo = startInfo;
-        process.Start();
-        // Both streams are read while the child runs so a full pipe buffer cannot stall it
-        // before it exits.
-        var outputTask = process.StandardOutput.ReadToEndAsync();
-        var errorTask = process.StandardError.ReadToEndAsync();
-        await process.WaitForExitAsync();
-
-        var output = await outputTask;
-        var error = await errorTask;
-
-        if (process.ExitCode == 0)
+        if (result.ExitCode == 0)
         {
             LogMessage.AsSuccess("CLI updated successfully!");
             if (!string.IsNullOrEmpty(output.Trim()))
@@ -52,7 +35,7 @@ public class CliCommand : BaseCommand
         {
             LogMessage.AsError($"Failed to update CLI: {error.Trim()}");
             // The tool's exit code is passed on so scripts see the failure.
-            Environment.Exit(process.ExitCode);
+            Environment.Exit(result.ExitCode);
         }
     }
 }
