@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Google.Protobuf;
 using Grpc.Net.Client;
 using Grpc.Core;
@@ -50,6 +51,30 @@ public class McpClient : IMcpClient, IDisposable
             executionTimeout = parsed;
 
         return executionTimeout + ToolTimeoutBufferSeconds;
+    }
+
+    /// <summary>
+    /// The top-level members of a tool's JSON arguments as text (strings unquoted, other values as
+    /// written), for <see cref="ResolveToolCallTimeoutSeconds"/>. Arguments that are no JSON object
+    /// give none.
+    /// </summary>
+    private static Dictionary<string, string> ArgumentValues(string arguments)
+    {
+        var values = new Dictionary<string, string>();
+        try
+        {
+            using var document = JsonDocument.Parse(arguments);
+            if (document.RootElement.ValueKind == JsonValueKind.Object)
+                foreach (var property in document.RootElement.EnumerateObject())
+                    values[property.Name] = property.Value.ValueKind == JsonValueKind.String
+                        ? property.Value.GetString()!
+                        : property.Value.GetRawText();
+        }
+        catch (JsonException)
+        {
+        }
+
+        return values;
     }
 
     /// <summary>
@@ -566,10 +591,10 @@ public class McpClient : IMcpClient, IDisposable
             throw new InvalidOperationException("MCP gRPC client is not initialized. Check that Endpoint is configured.");
         }
 
-        // Built from an empty dictionary, so this budget is always the default 60 + 15 = 75
-        // seconds plus ReconnectHelper.GracePeriodSeconds, whatever the arguments string holds.
+        // The tool's own "timeoutSeconds" argument sets this budget (default 60 + 15 = 75 seconds),
+        // plus ReconnectHelper.GracePeriodSeconds.
         using var rpcCancellation = new CancellationTokenSource(TimeSpan.FromSeconds(
-            McpClient.ResolveToolCallTimeoutSeconds(new Dictionary<string, string>()) + ReconnectHelper.GracePeriodSeconds));
+            McpClient.ResolveToolCallTimeoutSeconds(ArgumentValues(arguments)) + ReconnectHelper.GracePeriodSeconds));
         // Cancels when either the caller's token or the local time budget fires. Every token wait
         // and the RPC below use it.
         using var linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, rpcCancellation.Token);
@@ -602,7 +627,7 @@ public class McpClient : IMcpClient, IDisposable
             // The same sum is sent as the gRPC deadline, so the server and the local token source
             // stop at about the same time. gRPC expects deadlines as UTC DateTime values.
             var deadline = DateTime.UtcNow.AddSeconds(
-                McpClient.ResolveToolCallTimeoutSeconds(new Dictionary<string, string>()) + ReconnectHelper.GracePeriodSeconds);
+                McpClient.ResolveToolCallTimeoutSeconds(ArgumentValues(arguments)) + ReconnectHelper.GracePeriodSeconds);
 
             var response = await _client.CallToolAsync(request, metadata, deadline, linkedCancellation.Token);
 
