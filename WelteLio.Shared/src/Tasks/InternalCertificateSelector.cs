@@ -43,7 +43,7 @@ namespace WelteLio.Shared.Tasks
         /// Returns this host's currently engaged certificate.
         ///
         /// This reloads from disk whenever the certificate's last-write time has changed. The previous
-        /// instance is disposed only once the new one loads cleanly; if loading fails, the last known
+        /// instance is replaced only once the new one loads cleanly; if loading fails, the last known
         /// good certificate is returned.
         /// </summary>
         public X509Certificate2 GetCurrentCertificate()
@@ -87,9 +87,9 @@ namespace WelteLio.Shared.Tasks
                         "Loaded certificate for '{DirectoryName}' from {CertPath}, valid until {ExpiresAt}",
                         directory, certPath, reloaded.NotAfter.ToUniversalTime());
 
-                    // The old certificate is disposed only after the new one has loaded, so a
-                    // failed reload still leaves a usable certificate in place.
-                    _cached?.Dispose();
+                    // The old certificate is replaced only after the new one has loaded, so a
+                    // failed reload still leaves a usable certificate in place. It is not disposed:
+                    // callers and contexts handed out earlier may still be using it.
                     _cached = reloaded;
                     // The context was built around the previous certificate and must not outlive
                     // it.
