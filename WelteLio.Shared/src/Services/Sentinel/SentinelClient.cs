@@ -1092,13 +1092,14 @@ public class SentinelClient : ISentinelClient
             return false;
         }
 
-        // Revocation goes by the first 8 characters of the token.
-        var identifier = tokenValue.Trim()[..Math.Min(8, tokenValue.Trim().Length)];
+        // The value is sent as given (a whole token or its preview), so Sentinel can tell apart
+        // tokens that begin alike; only its first 8 characters go into the log.
+        var identifier = tokenValue.Trim();
 
         return await SendRevocationAsync(
             $"api/tokens/{Uri.EscapeDataString(identifier)}",
             HttpMethod.Delete,
-            $"token {identifier}",
+            $"token {identifier[..Math.Min(8, identifier.Length)]}",
             cancellationToken);
     }
 
