@@ -593,8 +593,8 @@ public class McpClient : IMcpClient, IDisposable
 
         // The tool's own "timeoutSeconds" argument sets this budget (default 60 + 15 = 75 seconds),
         // plus ReconnectHelper.GracePeriodSeconds.
-        using var rpcCancellation = new CancellationTokenSource(TimeSpan.FromSeconds(
-            McpClient.ResolveToolCallTimeoutSeconds(ArgumentValues(arguments)) + ReconnectHelper.GracePeriodSeconds));
+        var budgetSeconds = McpClient.ResolveToolCallTimeoutSeconds(ArgumentValues(arguments)) + ReconnectHelper.GracePeriodSeconds;
+        using var rpcCancellation = new CancellationTokenSource(TimeSpan.FromSeconds(budgetSeconds));
         // Cancels when either the caller's token or the local time budget fires. Every token wait
         // and the RPC below use it.
         using var linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, rpcCancellation.Token);
@@ -626,8 +626,7 @@ public class McpClient : IMcpClient, IDisposable
             };
             // The same sum is sent as the gRPC deadline, so the server and the local token source
             // stop at about the same time. gRPC expects deadlines as UTC DateTime values.
-            var deadline = DateTime.UtcNow.AddSeconds(
-                McpClient.ResolveToolCallTimeoutSeconds(ArgumentValues(arguments)) + ReconnectHelper.GracePeriodSeconds);
+            var deadline = DateTime.UtcNow.AddSeconds(budgetSeconds);
 
             var response = await _client.CallToolAsync(request, metadata, deadline, linkedCancellation.Token);
 
