@@ -91,8 +91,8 @@ namespace WelteLio.Shared.Tasks
                     // failed reload still leaves a usable certificate in place. It is not disposed:
                     // callers and contexts handed out earlier may still be using it.
                     _cached = reloaded;
-                    // The context was built around the previous certificate and must not outlive
-                    // it.
+                    // The context was built around the previous certificate; the next
+                    // GetCurrentContext builds one for the new certificate.
                     _cachedContext = null;
                     _cachedCertPath = certPath;
                     _cachedWriteTimeUtc = writeTimeUtc;
